@@ -122,7 +122,7 @@ internal static class EfeitosDosRamos
     /// Returns enemies other than "exceto" within the radius, edge included, nearest first. The
     /// list is empty when none qualify.
     /// </summary>
-    internal static System.Collections.Generic.List<Character> Perto(Vector3 centro, float raio, Character exceto)
+    internal static System.Collections.Generic.List<Character> Perto(Vector3 centro, float raio, Character exceto = null)
         => System.Linq.Enumerable.ToList(System.Linq.Enumerable.OrderBy(
             System.Linq.Enumerable.Where(Character.GetAllCharacters(), c => c != exceto && Inimigo(c)
                 && Vector3.Distance(c.transform.position, centro) <= raio),

@@ -41,7 +41,7 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
         anel.enabled = false;
 
         penas = PecasVisuais.Particulas("penas", raiz.transform,
-            Material(PecasVisuais.Pena, PecasVisuais.Acesa(Color.white, 1.3f)), 40, gravidade: 0f, padrao: 0.35f);
+            Material(PecasVisuais.Pena, PecasVisuais.Acesa(Color.white, 1.3f)), 40, gravidade: 0f, giro: 0.35f);
         faiscas = PecasVisuais.Particulas("faiscas", raiz.transform,
             Material(PecasVisuais.Ponto, PecasVisuais.Acesa(Color.white, 1.5f)), 90, gravidade: 0f);
 

@@ -66,7 +66,7 @@ namespace Talentos
             sobre.Preenchido = 0f;
         }
 
-        internal void Encher(Color cor, float atraso, float tempo, bool ritmoLinear)
+        internal void Encher(Color cor, float atraso, float tempo, bool ritmoLinear = false)
         {
             // se ja estava enchendo, a cor antiga fica firme e a nova vale so para o pedaco que chega agora
             if (enchendo)

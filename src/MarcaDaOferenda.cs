@@ -19,7 +19,7 @@ namespace Talentos
             // check covers them all and repeated calls build nothing twice.
             if (fundo != null) return;
             RectTransform cela = (RectTransform)transform;
-            fundo = Kit.Pintar(Kit.Cheio("evlalin_fundo", cela), Desenho.Arredondado(3));
+            fundo = Kit.Pintar(Kit.Cheio("evlalin_fundo", cela), Desenho.Arredondado(3), Color.clear);
             // Atrás do ícone: o fundo não pode cobri-lo.
             InventoryElement elemento = GetComponent<InventoryElement>();
             Transform icone = elemento != null && elemento.m_icon != null ? elemento.m_icon.transform : null;
@@ -32,7 +32,7 @@ namespace Talentos
             selo = Kit.Retangulo("evlalin_valor", cela, 0, 0, 60, 18);
             selo.anchorMin = new Vector2(1f, 1f); selo.anchorMax = new Vector2(1f, 1f);
             selo.pivot = new Vector2(1f, 0.5f); selo.anchoredPosition = new Vector2(6f, 0);
-            Kit.Caixa(selo, Desenho.Cor("#3a2c0e"), Desenho.Cor("#f2c14e"), 9);
+            Kit.Caixa(selo, Desenho.Cor("#3a2c0e"), Desenho.Cor("#f2c14e"), 9, 1);
             valor = Kit.Texto(selo, "", 0, 0, 60, 18, 11, Desenho.Cor("#ffe39a"));
         }
 

@@ -140,7 +140,7 @@ namespace Talentos
 
         // -- linhas, cordas e raios ------------------------------------------------------------
 
-        internal static LineRenderer Linha(string nome, Transform pai, Material material, float largura, int pontos, bool fechada)
+        internal static LineRenderer Linha(string nome, Transform pai, Material material, float largura, int pontos, bool fechada = true)
         {
             LineRenderer linha = Objeto(nome, pai).AddComponent<LineRenderer>();
             linha.sharedMaterial = material;

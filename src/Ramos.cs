@@ -104,7 +104,7 @@ namespace Talentos
             return niveis;
         }
 
-        internal static int Nivel(Player player, ArmaEspectral arma, Ramo ramo, int no) =>
+        internal static int Nivel(Player player, ArmaEspectral arma, Ramo ramo, int no = 0) =>
             Niveis(player, arma, ramo)[no];
 
         internal static int Total(Player player, ArmaEspectral arma, Ramo ramo) =>

@@ -11,6 +11,7 @@ namespace System.Runtime.CompilerServices
     [AttributeUsage(AttributeTargets.Module, AllowMultiple = false, Inherited = false)]
     internal sealed partial class RefSafetyRulesAttribute : System.Attribute
     {
+        public readonly int Version;
         public RefSafetyRulesAttribute(int version) { Version = version; }
     }
 }

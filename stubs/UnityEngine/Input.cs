@@ -1,0 +1,292 @@
+// Stand-in for UnityEngine (the Unity engine): the legacy Input manager and KeyCode. Key state is
+// per frame; the stand-in-only Apertar/Segurar stand in for the player's keyboard and mouse.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum KeyCode
+    {
+        None = 0,
+        Backspace = 8,
+        Tab = 9,
+        Clear = 12,
+        Return = 13,
+        Pause = 19,
+        Escape = 27,
+        Space = 32,
+        Exclaim = 33,
+        DoubleQuote = 34,
+        Hash = 35,
+        Dollar = 36,
+        Percent = 37,
+        Ampersand = 38,
+        Quote = 39,
+        LeftParen = 40,
+        RightParen = 41,
+        Asterisk = 42,
+        Plus = 43,
+        Comma = 44,
+        Minus = 45,
+        Period = 46,
+        Slash = 47,
+        Alpha0 = 48,
+        Alpha1 = 49,
+        Alpha2 = 50,
+        Alpha3 = 51,
+        Alpha4 = 52,
+        Alpha5 = 53,
+        Alpha6 = 54,
+        Alpha7 = 55,
+        Alpha8 = 56,
+        Alpha9 = 57,
+        Colon = 58,
+        Semicolon = 59,
+        Less = 60,
+        Equals = 61,
+        Greater = 62,
+        Question = 63,
+        At = 64,
+        LeftBracket = 91,
+        Backslash = 92,
+        RightBracket = 93,
+        Caret = 94,
+        Underscore = 95,
+        BackQuote = 96,
+        A = 97,
+        B = 98,
+        C = 99,
+        D = 100,
+        E = 101,
+        F = 102,
+        G = 103,
+        H = 104,
+        I = 105,
+        J = 106,
+        K = 107,
+        L = 108,
+        M = 109,
+        N = 110,
+        O = 111,
+        P = 112,
+        Q = 113,
+        R = 114,
+        S = 115,
+        T = 116,
+        U = 117,
+        V = 118,
+        W = 119,
+        X = 120,
+        Y = 121,
+        Z = 122,
+        LeftCurlyBracket = 123,
+        Pipe = 124,
+        RightCurlyBracket = 125,
+        Tilde = 126,
+        Delete = 127,
+        Keypad0 = 256,
+        Keypad1 = 257,
+        Keypad2 = 258,
+        Keypad3 = 259,
+        Keypad4 = 260,
+        Keypad5 = 261,
+        Keypad6 = 262,
+        Keypad7 = 263,
+        Keypad8 = 264,
+        Keypad9 = 265,
+        KeypadPeriod = 266,
+        KeypadDivide = 267,
+        KeypadMultiply = 268,
+        KeypadMinus = 269,
+        KeypadPlus = 270,
+        KeypadEnter = 271,
+        KeypadEquals = 272,
+        UpArrow = 273,
+        DownArrow = 274,
+        RightArrow = 275,
+        LeftArrow = 276,
+        Insert = 277,
+        Home = 278,
+        End = 279,
+        PageUp = 280,
+        PageDown = 281,
+        F1 = 282,
+        F2 = 283,
+        F3 = 284,
+        F4 = 285,
+        F5 = 286,
+        F6 = 287,
+        F7 = 288,
+        F8 = 289,
+        F9 = 290,
+        F10 = 291,
+        F11 = 292,
+        F12 = 293,
+        F13 = 294,
+        F14 = 295,
+        F15 = 296,
+        Numlock = 300,
+        CapsLock = 301,
+        ScrollLock = 302,
+        RightShift = 303,
+        LeftShift = 304,
+        RightControl = 305,
+        LeftControl = 306,
+        RightAlt = 307,
+        LeftAlt = 308,
+        RightCommand = 309,
+        RightApple = 309,
+        LeftCommand = 310,
+        LeftApple = 310,
+        LeftWindows = 311,
+        RightWindows = 312,
+        AltGr = 313,
+        Help = 315,
+        Print = 316,
+        SysReq = 317,
+        Break = 318,
+        Menu = 319,
+        Mouse0 = 323,
+        Mouse1 = 324,
+        Mouse2 = 325,
+        Mouse3 = 326,
+        Mouse4 = 327,
+        Mouse5 = 328,
+        Mouse6 = 329,
+        JoystickButton0 = 330,
+        JoystickButton1 = 331,
+        JoystickButton2 = 332,
+        JoystickButton3 = 333,
+        JoystickButton4 = 334,
+        JoystickButton5 = 335,
+        JoystickButton6 = 336,
+        JoystickButton7 = 337,
+        JoystickButton8 = 338,
+        JoystickButton9 = 339,
+        JoystickButton10 = 340,
+        JoystickButton11 = 341,
+        JoystickButton12 = 342,
+        JoystickButton13 = 343,
+        JoystickButton14 = 344,
+        JoystickButton15 = 345,
+        JoystickButton16 = 346,
+        JoystickButton17 = 347,
+        JoystickButton18 = 348,
+        JoystickButton19 = 349,
+    }
+
+    public static partial class Input
+    {
+        private static readonly HashSet<KeyCode> s_seguradas = new();
+        private static readonly HashSet<KeyCode> s_abaixaram = new();
+        private static readonly HashSet<KeyCode> s_soltaram = new();
+        private static readonly List<(int quadro, KeyCode tecla, bool abaixada)> s_eventos = new();
+
+        public static Vector3 mousePosition { get; set; }
+        public static Vector2 mouseScrollDelta { get; set; }
+        public static bool mousePresent => true;
+        public static string inputString { get; set; } = "";
+
+        /// <summary>Stand-in only: the key goes down on the next frame and up the frame after.</summary>
+        public static void Apertar(KeyCode tecla)
+        {
+            int proximo = Time.frameCount + 1;
+            int ultimo = proximo;
+            foreach (var e in s_eventos) if (e.quadro >= ultimo) ultimo = e.quadro;
+            // A press queued behind pending ones comes after them.
+            if (s_eventos.Exists(e => e.tecla == tecla)) proximo = ultimo + 1;
+            s_eventos.Add((proximo, tecla, true));
+            s_eventos.Add((proximo + 1, tecla, false));
+        }
+
+        /// <summary>Stand-in only: holds (or releases) the key from the next frame on.</summary>
+        public static void Segurar(KeyCode tecla, bool abaixada) => s_eventos.Add((Time.frameCount + 1, tecla, abaixada));
+
+        internal static void IniciarQuadro()
+        {
+            s_abaixaram.Clear();
+            s_soltaram.Clear();
+            int agora = Time.frameCount;
+            List<(int quadro, KeyCode tecla, bool abaixada)> resto = new();
+            foreach (var e in s_eventos)
+            {
+                if (e.quadro > agora) { resto.Add(e); continue; }
+                if (e.abaixada)
+                {
+                    if (s_seguradas.Add(e.tecla)) s_abaixaram.Add(e.tecla);
+                }
+                else if (s_seguradas.Remove(e.tecla))
+                {
+                    s_soltaram.Add(e.tecla);
+                }
+            }
+            s_eventos.Clear();
+            s_eventos.AddRange(resto);
+        }
+
+        internal static void FimDoQuadro()
+        {
+            s_abaixaram.Clear();
+            s_soltaram.Clear();
+            mouseScrollDelta = Vector2.zero;
+            inputString = "";
+        }
+
+        internal static void Limpar()
+        {
+            s_seguradas.Clear();
+            s_abaixaram.Clear();
+            s_soltaram.Clear();
+            s_eventos.Clear();
+            mouseScrollDelta = Vector2.zero;
+        }
+
+        public static bool GetKey(KeyCode key) => s_seguradas.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_abaixaram.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => s_soltaram.Contains(key);
+        public static bool GetKey(string name) => GetKey(Tecla(name));
+        public static bool GetKeyDown(string name) => GetKeyDown(Tecla(name));
+        public static bool GetKeyUp(string name) => GetKeyUp(Tecla(name));
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
+        public static bool anyKey => s_seguradas.Count > 0;
+        public static bool anyKeyDown => s_abaixaram.Count > 0;
+
+        public static float GetAxis(string axisName) => axisName switch
+        {
+            "Mouse ScrollWheel" => mouseScrollDelta.y * 0.1f,
+            "Horizontal" => (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1f : 0f) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1f : 0f),
+            "Vertical" => (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1f : 0f) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1f : 0f),
+            _ => 0f,
+        };
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+
+        private static KeyCode Tecla(string name)
+        {
+            string n = (name ?? "").Trim().ToLowerInvariant();
+            switch (n)
+            {
+                case "left shift": return KeyCode.LeftShift;
+                case "right shift": return KeyCode.RightShift;
+                case "left ctrl": return KeyCode.LeftControl;
+                case "right ctrl": return KeyCode.RightControl;
+                case "left alt": return KeyCode.LeftAlt;
+                case "right alt": return KeyCode.RightAlt;
+                case "space": return KeyCode.Space;
+                case "escape": return KeyCode.Escape;
+                case "return": case "enter": return KeyCode.Return;
+                case "tab": return KeyCode.Tab;
+                case "backspace": return KeyCode.Backspace;
+                case "up": return KeyCode.UpArrow;
+                case "down": return KeyCode.DownArrow;
+                case "left": return KeyCode.LeftArrow;
+                case "right": return KeyCode.RightArrow;
+            }
+            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') return (KeyCode)n[0];
+            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return (KeyCode)n[0];
+            if (n.Length >= 2 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15) return KeyCode.F1 + (f - 1);
+            if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m)) return KeyCode.Mouse0 + m;
+            return KeyCode.None;
+        }
+    }
+}
