@@ -17,7 +17,11 @@ namespace Talentos
         private static void Postfix(Player __instance)
         {
             if (__instance != Player.m_localPlayer) return;
-            if (__instance.TakeInput() && Teclas.Apertou(Plugin.TeclaArma))
+            // A roda divide a tecla com a arma: o que ela tomou neste quadro não troca a arma.
+            bool daRoda = false;
+            try { daRoda = RodaDosElementos.Atualizar(__instance); }
+            catch (Exception erro) { RodaDosElementos.Desligar(erro); }
+            if (!daRoda && __instance.TakeInput() && Teclas.Apertou(Plugin.TeclaArma))
                 ArmasEspectrais.Alternar(__instance);
             // Runs every frame even without input focus, so a queued summon still completes or
             // expires while a menu is open.

@@ -277,19 +277,9 @@ internal static class TeclasDoPoder
     private static void Postfix(Player __instance)
     {
         if (__instance != Player.m_localPlayer) return;
-        bool daRoda = false;
-        try
-        {
-            daRoda = RodaDosElementos.Atualizar(__instance);
-        }
-        catch (Exception erro)
-        {
-            RodaDosElementos.Desligar(erro);
-        }
         EssenciaDoMago.Atualizar(__instance);
-        // TakeInput is false with the chat, the console, the inventory or a menu open. A key the
-        // wheel took in this frame is not read again.
-        if (daRoda || !__instance.TakeInput() || __instance.IsDead()) return;
+        // TakeInput is false with the chat, the console, the inventory or a menu open.
+        if (!__instance.TakeInput() || __instance.IsDead()) return;
         if (Teclas.Apertou(Plugin.TeclaPoder)) Poderes.Ativar(__instance);
         else if (Teclas.Apertou(Plugin.TeclaClasse)) Poderes.ProximaClasse(__instance);
     }

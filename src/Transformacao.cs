@@ -124,9 +124,9 @@ internal static class Transformacao
         if (player.IsDead()) return nada;
         var zdo = player.m_nview.GetZDO();
         int modo = zdo.GetInt(ChaveModo, 0);
-        // Only values from Vigilante to Iluminado count as a mode. 0 and anything outside read as
+        // Only values from Berserker to Iluminado count as a mode. 0 and anything outside read as
         // no mode.
-        if (modo is < (int)Poder.Vigilante or > (int)Poder.Iluminado) return nada;
+        if (modo is < (int)Poder.Berserker or > (int)Poder.Iluminado) return nada;
         long ini = zdo.GetLong(ChaveInicio, 0L);
         long fim = zdo.GetLong(ChaveFim, 0L);
         long corte = zdo.GetLong(ChaveCorte, 0L);

@@ -23,6 +23,7 @@ namespace UnityEngine
     public enum ParticleSystemRingBufferMode { Disabled = 0, PauseUntilReplaced = 1, LoopUntilReplaced = 2 }
     public enum ParticleSystemNoiseQuality { Low = 0, Medium = 1, High = 2 }
 
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public partial class ParticleSystem : Component
     {
         [Serializable]

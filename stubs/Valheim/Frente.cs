@@ -161,11 +161,14 @@ public static partial class Frente
     {
         Console console = Console.instance;
         int antes = console.m_chatBuffer.Count;
+        // The console prints its lines as they come; to another writer they are copied after.
+        bool direto = Terminal.m_imprimir && saida == System.Console.Out;
         bool imprimia = Terminal.m_imprimir;
-        Terminal.m_imprimir = false;
+        Terminal.m_imprimir = direto;
         try { console.TryRunCommand(linha); }
         finally { Terminal.m_imprimir = imprimia; }
-        foreach (string l in console.m_chatBuffer.Skip(antes)) saida.WriteLine("[console] " + l);
+        if (!direto)
+            foreach (string l in console.m_chatBuffer.Skip(antes)) saida.WriteLine("[console] " + l);
         Motor.Quadro();
     }
 
@@ -220,12 +223,35 @@ public static partial class Frente
     private static string Icone(GameObject g)
     {
         foreach (Image i in g.GetComponentsInChildren<Image>())
-            if (i.enabled && i.sprite != null) return i.sprite.name;
+            if (i.enabled && i.sprite != null) return string.IsNullOrEmpty(i.sprite.name) ? "icon" : i.sprite.name;
         return null;
     }
 
+    // Every active object on screen, in the order the screen is printed.
+    private static List<GameObject> Todos()
+    {
+        var todos = new List<GameObject>();
+        void Juntar(GameObject g)
+        {
+            todos.Add(g);
+            foreach (GameObject f in Filhos(g)) Juntar(f);
+        }
+        foreach (GameObject raiz in Raizes()) Juntar(raiz);
+        return todos;
+    }
+
+    // A name that several clickable objects on screen share gets its place among them: "No#3".
+    private static Dictionary<GameObject, string> s_nomes = new();
+
     private static void Tela(TextWriter saida)
     {
+        List<GameObject> todos = Todos();
+        s_nomes = new Dictionary<GameObject, string>();
+        foreach (IGrouping<string, GameObject> grupo in todos.Where(Clicavel).GroupBy(g => g.name).Where(g => g.Count() > 1))
+        {
+            int n = 0;
+            foreach (GameObject g in grupo) s_nomes[g] = g.name + "#" + ++n;
+        }
         var linhas = new List<string>();
         foreach (GameObject raiz in Raizes()) Escrever(raiz, 0, linhas);
         if (linhas.Count == 0) linhas.Add("(nothing on screen)");
@@ -240,8 +266,9 @@ public static partial class Frente
         {
             List<string> rotulos = Rotulos(g);
             string icone = rotulos.Count == 0 ? Icone(g) : null;
-            if (rotulos.Count == 0 && icone == null) return false;
-            var linha = new StringBuilder(recuo + g.name + " [button]");
+            // An empty inventory slot shows nothing.
+            if (rotulos.Count == 0 && (icone == null || g.GetComponent<InventoryElement>() != null)) return false;
+            var linha = new StringBuilder(recuo + Nome(g) + " [button]");
             foreach (string r in rotulos) linha.Append(" \"").Append(r).Append('"');
             if (icone != null) linha.Append(" <").Append(icone).Append('>');
             linhas.Add(linha.ToString());
@@ -251,31 +278,38 @@ public static partial class Frente
         }
         string texto = TextoProprio(g);
         int aqui = linhas.Count;
-        linhas.Add(recuo + g.name + (texto != null ? $" \"{texto}\"" : ""));
+        linhas.Add(recuo + Nome(g) + (texto != null ? $" \"{texto}\"" : ""));
         bool algo = texto != null;
         foreach (GameObject f in Filhos(g)) algo |= Escrever(f, nivel + 1, linhas);
         if (!algo) linhas.RemoveAt(aqui);
         return algo;
     }
 
+    private static string Nome(GameObject g) => s_nomes.TryGetValue(g, out string nome) ? nome : g.name;
+
     // ---- Mouse ----
 
-    // The first active object on screen with this name or shown text (whole, then a part of it).
+    // The first active object on screen with this name (or name#n: the n-th clickable one of that
+    // name) or shown text (whole, then a part of it).
     private static GameObject Achar(string alvo)
     {
-        var todos = new List<GameObject>();
-        void Juntar(GameObject g)
-        {
-            todos.Add(g);
-            foreach (GameObject f in Filhos(g)) Juntar(f);
-        }
-        foreach (GameObject raiz in Raizes()) Juntar(raiz);
+        List<GameObject> todos = Todos();
         bool Igual(string a) => a != null && string.Equals(a.Trim(), alvo, StringComparison.OrdinalIgnoreCase);
+        int cerquilha = alvo.LastIndexOf('#');
+        if (cerquilha > 0 && int.TryParse(alvo.Substring(cerquilha + 1), out int n) && n >= 1)
+        {
+            string nome = alvo.Substring(0, cerquilha);
+            GameObject nEsimo = todos.Where(g => Clicavel(g) && string.Equals(g.name, nome, StringComparison.OrdinalIgnoreCase)).ElementAtOrDefault(n - 1);
+            if (nEsimo != null) return nEsimo;
+        }
         return todos.FirstOrDefault(g => Igual(g.name))
             ?? todos.FirstOrDefault(g => Igual(TextoProprio(g)))
             ?? todos.FirstOrDefault(g => TextoProprio(g)?.IndexOf(alvo, StringComparison.OrdinalIgnoreCase) >= 0)
             ?? throw new ArgumentException($"nothing on screen named or showing '{alvo}'");
     }
+
+    private static string Chamado(string texto, GameObject alvo) =>
+        string.Equals(texto, alvo.name, StringComparison.OrdinalIgnoreCase) ? alvo.name : $"{texto} ({alvo.name})";
 
     private static PointerEventData Ponteiro(GameObject alvo) => new PointerEventData(EventSystem.current)
     {
@@ -296,7 +330,7 @@ public static partial class Frente
         EventSystem.SobOPonteiro = alvo;
         bool ouviu = ExecuteEvents.Execute(alvo, Ponteiro(alvo), ExecuteEvents.pointerEnterHandler);
         Motor.Quadro();
-        saida.WriteLine(ouviu ? $"hovering {alvo.name}" : $"hovering {alvo.name} (no hover handler)");
+        saida.WriteLine($"hovering {Chamado(texto, alvo)}" + (ouviu ? "" : " (no hover handler)"));
     }
 
     // IPointerClickHandler.OnPointerClick on the clickable object: a Button's invokes its onClick,
@@ -319,7 +353,7 @@ public static partial class Frente
         bool fechado = botao != null && !botao.IsInteractable();
         ExecuteEvents.Execute(alvo, dados, ExecuteEvents.pointerClickHandler);
         Motor.Quadro();
-        saida.WriteLine(fechado ? $"clicked {alvo.name} (not interactable)" : $"clicked {alvo.name}");
+        saida.WriteLine($"clicked {Chamado(texto, alvo)}" + (fechado ? " (not interactable)" : ""));
     }
 
     // ---- World ----
@@ -333,6 +367,7 @@ public static partial class Frente
     private static void Atacar(Player player, TextWriter saida)
     {
         Character alvo = MaisPerto(player);
+        string nomeDoAlvo = alvo != null ? alvo.GetHoverName() : null;
         if (alvo != null) player.SetLookDir(alvo.GetCenterPoint() - player.GetCenterPoint());
         float antes = alvo != null ? alvo.GetHealth() : 0f;
         ItemDrop.ItemData arma = player.GetCurrentWeapon();
@@ -345,8 +380,8 @@ public static partial class Frente
         float t = 0f;
         do { Motor.Quadro(); t += 1f / 30f; } while (player.InAttack() && t < 5f);
         Motor.Rodar(0.5f); // projectiles on their way
-        if (alvo == null) saida.WriteLine($"attacked with {Nome(arma)} (no creature near)");
-        else saida.WriteLine($"attacked {alvo.GetHoverName()} with {Nome(arma)}: hp {antes:0.#} -> {(alvo != null && !alvo.IsDead() ? alvo.GetHealth().ToString("0.#") : "dead")}");
+        if (nomeDoAlvo == null) saida.WriteLine($"attacked with {Nome(arma)} (no creature near)");
+        else saida.WriteLine($"attacked {nomeDoAlvo} with {Nome(arma)}: hp {antes:0.#} -> {(alvo != null && !alvo.IsDead() ? alvo.GetHealth().ToString("0.#") : "dead")}");
     }
 
     private static void Ferir(Player player, string[] args, TextWriter saida)

@@ -45,7 +45,8 @@ public partial class Humanoid : Character
         m_timeSinceLastAttack += dt;
         if (m_currentAttack != null)
         {
-            m_currentAttack.m_time += dt;
+            // The attack runs on the animation's clock, so the animator's speed scales it.
+            m_currentAttack.m_time += dt * (m_animator != null ? m_animator.speed : 1f);
             if (m_currentAttack.IsDone()) m_currentAttack = null;
         }
         if (m_blocking) m_blockTimer = m_blockTimer < 0f ? 0f : m_blockTimer + dt;
