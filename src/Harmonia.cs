@@ -74,6 +74,8 @@ namespace Talentos
             // Always uses the local player's level and biome, whichever character holds the item.
             if (arma == null || Player.m_localPlayer == null) return;
             HitData.DamageTypes dano = ArmasEspectrais.Dano(arma, Player.m_localPlayer, __instance);
+            // O disparo carregado da Mão do Juízo Final leva todos os elementos aprendidos.
+            if (MaoDoJuizo.NesteDisparo) dano = MaoDoJuizo.Dano(arma, Player.m_localPlayer, dano, EssenciaDoMago.DoItem(__instance));
             if (worldLevel > 0f && Game.instance != null)
                 dano.IncreaseEqually(worldLevel * Game.instance.m_worldLevelGearBaseDamage, true);
 

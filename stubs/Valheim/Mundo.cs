@@ -370,6 +370,8 @@ public static partial class Mundo
         criatura.m_faction = faccao;
         var visual = new GameObject("Visual");
         visual.transform.SetParent(go.transform, false);
+        // The game's creatures have a skinned body (the mod's Eye of the Abyss copies it).
+        visual.AddComponent<SkinnedMeshRenderer>().sharedMesh = new Mesh { name = prefab };
         criatura.m_visual = visual;
         // Monsters hunt (MonsterAI); animals only graze.
         if (faccao != Character.Faction.AnimalsVeg) go.AddComponent<MonsterAI>();
