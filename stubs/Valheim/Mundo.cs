@@ -121,6 +121,8 @@ public static partial class Mundo
     private static ItemDrop Arma(string prefab, string nome, ItemType tipo, Skills.SkillType pericia, HitData.DamageTypes dano, HitData.DamageTypes porNivel, float bloqueio, Attack ataque)
     {
         ItemDrop drop = Item(prefab, nome, tipo, 1, 2f);
+        // The model's point that the hand holds.
+        new GameObject("attach").transform.SetParent(drop.transform, false);
         ItemDrop.ItemData.SharedData dados = drop.m_itemData.m_shared;
         dados.m_skillType = pericia;
         dados.m_damages = dano;
@@ -301,6 +303,7 @@ public static partial class Mundo
         escudo.m_itemData.m_shared.m_skillType = Skills.SkillType.Blocking;
         escudo.m_itemData.m_shared.m_maxQuality = 3;
 
+        Faisca("fx_eikthyr_stomp");
         GameObject fogo = Projetil("staff_fireball_projectile", 1f, 2.5f, Faisca("vfx_fireball_hit"));
         GameObject gelo = Projetil("staff_iceshard_projectile", 0f, 0f, Faisca("fx_iceshard_hit"));
         GameObject raio = Projetil("staff_lightning_projectile", 0f, 0f, Faisca("fx_lightningstaffprojectile_hit"));
