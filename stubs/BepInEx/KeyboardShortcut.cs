@@ -28,17 +28,6 @@ namespace BepInEx.Configuration
 
         public IEnumerable<KeyCode> Modifiers => Todas.Skip(1);
 
-        /// <summary>The main key went down this frame, with every modifier held.</summary>
-        public bool IsDown() => MainKey != KeyCode.None && Input.GetKeyDown(MainKey) && ModificadoresSegurados();
-
-        /// <summary>The main key is held, with every modifier held.</summary>
-        public bool IsPressed() => MainKey != KeyCode.None && Input.GetKey(MainKey) && ModificadoresSegurados();
-
-        /// <summary>The main key went up this frame, with every modifier held.</summary>
-        public bool IsUp() => MainKey != KeyCode.None && Input.GetKeyUp(MainKey) && ModificadoresSegurados();
-
-        private bool ModificadoresSegurados() => Modifiers.All(Input.GetKey);
-
         public string Serialize() => string.Join(" + ", Todas.Select(x => x.ToString()));
 
         public static KeyboardShortcut Deserialize(string str)

@@ -70,10 +70,5 @@ namespace BepInEx.Bootstrap
             if (ManagerObject == null) ManagerObject = new GameObject("BepInEx_Manager");
             return ManagerObject.AddComponent<T>();
         }
-
-        /// <summary>Stand-in only: the same for a plug-in type known at run time.</summary>
-        public static BaseUnityPlugin Carregar(Type tipo) =>
-            (BaseUnityPlugin)typeof(Chainloader).GetMethod(nameof(Carregar), Type.EmptyTypes)
-                .MakeGenericMethod(tipo).Invoke(null, null);
     }
 }

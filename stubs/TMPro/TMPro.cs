@@ -1,4 +1,4 @@
-// Stand-in for TMPro (TextMesh Pro): TMP_Text, TextMeshProUGUI, TextMeshPro and TMP_FontAsset as
+// Stand-in for TMPro (TextMesh Pro): TMP_Text and TextMeshProUGUI as
 // data holders. Text metrics use a plain font: a glyph is half the font size wide, a line 1.15
 // times its size.
 using System;
@@ -19,61 +19,22 @@ namespace TMPro
         CaplineLeft = 8193, Capline = 8194, CaplineRight = 8196,
     }
 
-    [Flags]
-    public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64, Superscript = 128, Subscript = 256, Highlight = 512 }
-
-    public enum TextOverflowModes { Overflow = 0, Ellipsis = 1, Masking = 2, Truncate = 3, ScrollRect = 4, Page = 5, Linked = 6 }
-
-    public enum TextWrappingModes { NoWrap = 0, Normal = 1, PreserveWhitespace = 2, PreserveWhitespaceNoWrap = 3 }
-
-    public partial class TMP_Asset : ScriptableObject { }
-
-    public partial class TMP_FontAsset : TMP_Asset
-    {
-        public Material material { get; set; }
-        public static TMP_FontAsset CreateFontAsset(Font font) => font == null ? null : new TMP_FontAsset { name = font.name };
-    }
-
     public abstract partial class TMP_Text : MaskableGraphic
     {
         [SerializeField] protected string m_text = "";
 
         public virtual string text { get => m_text; set { value ??= ""; if (m_text == value) return; m_text = value; SetVerticesDirty(); } }
-        public void SetText(string sourceText) => text = sourceText;
-        public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
-        public TMP_FontAsset font { get; set; }
-        public Material fontSharedMaterial { get; set; }
-        public Material fontMaterial { get => fontSharedMaterial; set => fontSharedMaterial = value; }
         public float fontSize { get; set; } = 36f;
         public float fontSizeMin { get; set; } = 18f;
         public float fontSizeMax { get; set; } = 72f;
         public bool enableAutoSizing { get; set; }
-        public FontStyles fontStyle { get; set; }
         public TextAlignmentOptions alignment { get; set; } = TextAlignmentOptions.TopLeft;
-        public bool enableWordWrapping { get; set; } = true;
-        public TextWrappingModes textWrappingMode { get => enableWordWrapping ? TextWrappingModes.Normal : TextWrappingModes.NoWrap; set => enableWordWrapping = value is TextWrappingModes.Normal or TextWrappingModes.PreserveWhitespace; }
-        public TextOverflowModes overflowMode { get; set; }
         public bool richText { get; set; } = true;
-        public bool isRightToLeftText { get; set; }
-        public float characterSpacing { get; set; }
-        public float wordSpacing { get; set; }
-        public float lineSpacing { get; set; }
-        public float paragraphSpacing { get; set; }
-        public Vector4 margin { get; set; }
-        public Color32 faceColor { get; set; } = new(255, 255, 255, 255);
-        public Color outlineColor { get; set; } = Color.black;
-        public float outlineWidth { get; set; }
-        public bool autoSizeTextContainer { get; set; }
-        public int maxVisibleCharacters { get; set; } = 99999;
-        public int maxVisibleLines { get; set; } = 99999;
-        public bool isTextOverflowing => false;
 
         private string Visivel() => richText ? Regex.Replace(m_text ?? "", "<[^>]+>", "") : m_text ?? "";
         private string[] Linhas() => Visivel().Split('\n');
         public float preferredWidth => Linhas().Select(l => l.Length * fontSize * 0.5f).DefaultIfEmpty(0f).Max();
         public float preferredHeight => string.IsNullOrEmpty(m_text) ? 0f : Linhas().Length * fontSize * 1.15f;
-        public Vector2 GetPreferredValues() => new(preferredWidth, preferredHeight);
-        public Vector2 GetPreferredValues(string text) { string t = m_text; m_text = text; Vector2 v = GetPreferredValues(); m_text = t; return v; }
         public float renderedWidth => Mathf.Min(preferredWidth, rectTransform != null && rectTransform.rect.width > 0f ? rectTransform.rect.width : preferredWidth);
         public float renderedHeight => preferredHeight;
 
@@ -91,14 +52,7 @@ namespace TMPro
                 return new Bounds(new Vector3(x, y, 0f), new Vector3(w, h, 0f));
             }
         }
-        public Bounds bounds => textBounds;
-
-        public void ForceMeshUpdate() { }
-        public void ForceMeshUpdate(bool ignoreActiveState, bool forceTextReparsing) { }
-        public void UpdateMeshPadding() { }
     }
 
     public partial class TextMeshProUGUI : TMP_Text { }
-
-    public partial class TextMeshPro : TMP_Text { }
 }

@@ -183,7 +183,6 @@ namespace UnityEngine
 
         public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent => true;
         public static string inputString { get; set; } = "";
 
         /// <summary>Stand-in only: the key goes down on the next frame and up the frame after.</summary>
@@ -231,62 +230,9 @@ namespace UnityEngine
             inputString = "";
         }
 
-        internal static void Limpar()
-        {
-            s_seguradas.Clear();
-            s_abaixaram.Clear();
-            s_soltaram.Clear();
-            s_eventos.Clear();
-            mouseScrollDelta = Vector2.zero;
-        }
-
         public static bool GetKey(KeyCode key) => s_seguradas.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_abaixaram.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_soltaram.Contains(key);
-        public static bool GetKey(string name) => GetKey(Tecla(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(Tecla(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(Tecla(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool anyKey => s_seguradas.Count > 0;
-        public static bool anyKeyDown => s_abaixaram.Count > 0;
-
-        public static float GetAxis(string axisName) => axisName switch
-        {
-            "Mouse ScrollWheel" => mouseScrollDelta.y * 0.1f,
-            "Horizontal" => (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1f : 0f) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1f : 0f),
-            "Vertical" => (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1f : 0f) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1f : 0f),
-            _ => 0f,
-        };
-        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-
-        private static KeyCode Tecla(string name)
-        {
-            string n = (name ?? "").Trim().ToLowerInvariant();
-            switch (n)
-            {
-                case "left shift": return KeyCode.LeftShift;
-                case "right shift": return KeyCode.RightShift;
-                case "left ctrl": return KeyCode.LeftControl;
-                case "right ctrl": return KeyCode.RightControl;
-                case "left alt": return KeyCode.LeftAlt;
-                case "right alt": return KeyCode.RightAlt;
-                case "space": return KeyCode.Space;
-                case "escape": return KeyCode.Escape;
-                case "return": case "enter": return KeyCode.Return;
-                case "tab": return KeyCode.Tab;
-                case "backspace": return KeyCode.Backspace;
-                case "up": return KeyCode.UpArrow;
-                case "down": return KeyCode.DownArrow;
-                case "left": return KeyCode.LeftArrow;
-                case "right": return KeyCode.RightArrow;
-            }
-            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') return (KeyCode)n[0];
-            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return (KeyCode)n[0];
-            if (n.Length >= 2 && n[0] == 'f' && int.TryParse(n.Substring(1), out int f) && f >= 1 && f <= 15) return KeyCode.F1 + (f - 1);
-            if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int m)) return KeyCode.Mouse0 + m;
-            return KeyCode.None;
-        }
     }
 }

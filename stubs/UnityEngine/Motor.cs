@@ -48,39 +48,18 @@ namespace UnityEngine
             int n = Math.Max(1, (int)Math.Ceiling(segundos / dt - 1e-4));
             for (int i = 0; i < n; i++) Quadro(dt);
         }
-
-        /// <summary>Destroys every GameObject, coroutine and pending call (for tests).</summary>
-        public static void Limpar()
-        {
-            foreach (GameObject g in GameObject.s_todos.ToArray())
-                if (!g.m_destruido && g.transform.parent == null) Ciclo.DestruirAgora(g);
-            foreach (GameObject g in GameObject.s_todos.ToArray()) Ciclo.DestruirAgora(g);
-            GameObject.s_todos.Clear();
-            Corrotinas.Limpar();
-            Ciclo.LimparPendentes();
-            UI.Graphic.Esquecer();
-            Input.Limpar();
-        }
     }
 
     public static partial class Time
     {
         public static float time { get; private set; }
-        public static double timeAsDouble => time;
         public static float deltaTime { get; private set; } = 1f / 30f;
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; } = 1f / 30f;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedTime => time;
-        public static float fixedUnscaledTime => unscaledTime;
         /// <summary>FixedUpdate runs once per frame here, so this is set to the frame's scaled step.</summary>
         public static float fixedDeltaTime { get; set; } = 1f / 30f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static bool inFixedTimeStep => false;
 
         internal static void Avancar(float dt)
         {
@@ -101,47 +80,12 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
-    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
-
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float m_ate = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_ate < 0f) m_ate = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_ate) return true;
-                m_ate = -1f;
-                return false;
-            }
-        }
-    }
-
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_cond;
-        public WaitUntil(Func<bool> predicate) { m_cond = predicate; }
-        public override bool keepWaiting => !m_cond();
-    }
-
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> m_cond;
-        public WaitWhile(Func<bool> predicate) { m_cond = predicate; }
-        public override bool keepWaiting => m_cond();
     }
 
     public sealed partial class Coroutine : YieldInstruction
@@ -187,14 +131,6 @@ namespace UnityEngine
             if (m == null) return;
             object r = Invocar(o, m, null);
             if (r is IEnumerator e && o is MonoBehaviour mb && Object.Vivo(mb)) mb.StartCoroutine(e);
-        }
-
-        internal static void ChamarMensagem(MonoBehaviour mb, string nome, object valor)
-        {
-            MethodInfo m = Metodo(mb.GetType(), nome, 1);
-            if (m != null) { Invocar(mb, m, new[] { valor }); return; }
-            m = Metodo(mb.GetType(), nome, 0);
-            if (m != null) Invocar(mb, m, null);
         }
 
         internal static object Invocar(object o, MethodInfo m, object[] args)
@@ -268,8 +204,6 @@ namespace UnityEngine
             s_destruir.RemoveAll(x => x.quando <= Time.time + 1e-5f);
             foreach (var (obj, _) in agora) DestruirAgora(obj);
         }
-
-        internal static void LimparPendentes() => s_destruir.Clear();
 
         internal static void DestruirAgora(Object o)
         {
@@ -630,43 +564,12 @@ namespace UnityEngine
             }
         }
 
-        internal static void Parar(MonoBehaviour mb, Coroutine c)
-        {
-            if (c == null) return;
-            c.m_rotina.fim = true;
-            s_rotinas.Remove(c.m_rotina);
-        }
-
-        internal static void Parar(MonoBehaviour mb, IEnumerator e)
-        {
-            foreach (Rotina r in s_rotinas.ToArray())
-                if (r.dono == mb && ReferenceEquals(r.raiz, e)) { r.fim = true; s_rotinas.Remove(r); }
-        }
-
-        internal static void PararPorNome(MonoBehaviour mb, string nome)
-        {
-            foreach (Rotina r in s_rotinas.ToArray())
-                if (ReferenceEquals(r.dono, mb) && r.raiz.GetType().Name.Contains("<" + nome + ">")) { r.fim = true; s_rotinas.Remove(r); }
-        }
-
         internal static void PararTodas(MonoBehaviour mb)
         {
             foreach (Rotina r in s_rotinas.ToArray())
                 if (ReferenceEquals(r.dono, mb)) { r.fim = true; s_rotinas.Remove(r); }
         }
 
-        internal static void Agendar(MonoBehaviour mb, string nome, float tempo, float repetir)
-            => s_agenda.Add(new Agendamento { dono = mb, nome = nome, quando = Time.time + tempo, repetir = repetir });
-
         internal static void Cancelar(MonoBehaviour mb, string nome) => s_agenda.RemoveAll(a => ReferenceEquals(a.dono, mb) && (nome == null || a.nome == nome));
-
-        internal static bool Agendado(MonoBehaviour mb, string nome) => s_agenda.Any(a => ReferenceEquals(a.dono, mb) && (nome == null || a.nome == nome));
-
-        internal static void Limpar()
-        {
-            foreach (Rotina r in s_rotinas) r.fim = true;
-            s_rotinas.Clear();
-            s_agenda.Clear();
-        }
     }
 }

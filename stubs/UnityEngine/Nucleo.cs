@@ -24,13 +24,8 @@ namespace UnityEngine
 
     public enum Space { World = 0, Self = 1 }
 
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
-
     [AttributeUsage(AttributeTargets.Field)]
     public sealed partial class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public sealed partial class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed partial class RequireComponent : Attribute
@@ -39,21 +34,6 @@ namespace UnityEngine
         public Type m_Type1;
         public Type m_Type2;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; m_Type2 = requiredComponent3; }
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class DisallowMultipleComponent : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class ExecuteInEditMode : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed partial class DefaultExecutionOrder : Attribute
-    {
-        public int order;
-        public DefaultExecutionOrder(int order) { this.order = order; }
     }
 
     public partial class Object
@@ -67,7 +47,6 @@ namespace UnityEngine
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() => m_instanceId;
         public override int GetHashCode() => m_instanceId;
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !Vivo(this);
         public override string ToString() => $"{name} ({GetType().FullName})";
@@ -100,36 +79,18 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) => Clonagem.Clonar(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Clonagem.Clonar(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clonagem.Clonar(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clonagem.Clonar(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clonagem.Clonar(original, parent, true, position, rotation);
         public static T Instantiate<T>(T original) where T : Object => (T)Clonagem.Clonar(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clonagem.Clonar(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clonagem.Clonar(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clonagem.Clonar(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clonagem.Clonar(original, parent, true, position, rotation);
 
         // ---- Find ----
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T), false);
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Ciclo.Procurar(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
-        public static Object FindObjectOfType(Type type, bool includeInactive) => Ciclo.Procurar(type, includeInactive).FirstOrDefault();
-        public static Object[] FindObjectsOfType(Type type) => Ciclo.Procurar(type, false).ToArray();
-        public static Object[] FindObjectsOfType(Type type, bool includeInactive) => Ciclo.Procurar(type, includeInactive).ToArray();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
     }
 
     public sealed partial class GameObject : Object
     {
         internal static readonly List<GameObject> s_todos = new();
-
-        /// <summary>Stand-in only: every live GameObject.</summary>
-        public static IEnumerable<GameObject> Todos => s_todos.ToArray();
 
         [NonSerialized] internal readonly List<Component> m_componentes = new();
         [NonSerialized] internal Transform m_transform;
@@ -161,10 +122,8 @@ namespace UnityEngine
         }
 
         public Transform transform => m_transform;
-        public GameObject gameObject => this;
         public int layer { get; set; }
         public string tag { get => m_tag; set => m_tag = value ?? "Untagged"; }
-        public bool isStatic { get; set; }
         public bool activeSelf => m_ativo;
         public bool activeInHierarchy
         {
@@ -176,7 +135,6 @@ namespace UnityEngine
             }
         }
         public bool CompareTag(string tag) => m_tag == tag;
-        public Scene scene => default;
 
         public void SetActive(bool value)
         {
@@ -234,25 +192,12 @@ namespace UnityEngine
                 if (!c.m_destruido && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (Component c in m_componentes)
-                if (!c.m_destruido && c.GetType().Name == type) return c;
-            return null;
-        }
         public bool TryGetComponent<T>(out T component)
         {
             component = GetComponent<T>();
             return component is Object o ? o : component != null;
         }
-        public bool TryGetComponent(Type type, out Component component)
-        {
-            component = GetComponent(type);
-            return component != null;
-        }
         public T[] GetComponents<T>() => Componentes(typeof(T)).Cast<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(Componentes(typeof(T)).Cast<T>()); }
-        public Component[] GetComponents(Type type) => Componentes(type).ToArray();
         internal IEnumerable<Component> Componentes(Type type)
         {
             foreach (Component c in m_componentes.ToArray())
@@ -261,61 +206,14 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
         public Component GetComponentInChildren(Type type, bool includeInactive) => Ciclo.NosFilhos(this, type, includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Ciclo.NosFilhos(this, typeof(T), includeInactive).Cast<T>().ToArray();
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) { result.Clear(); result.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive) => Ciclo.NosFilhos(this, type, includeInactive).ToArray();
 
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
         public Component GetComponentInParent(Type type, bool includeInactive) => Ciclo.NosPais(this, type, includeInactive).FirstOrDefault();
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-        public T[] GetComponentsInParent<T>(bool includeInactive) => Ciclo.NosPais(this, typeof(T), includeInactive).Cast<T>().ToArray();
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
-        {
-            foreach (Component c in m_componentes.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_destruido) Ciclo.ChamarMensagem(mb, methodName, value);
-        }
-
-        // ---- Find ----
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (name.Contains('/'))
-            {
-                string n = name.TrimStart('/');
-                string primeiro = n.Split('/')[0];
-                string resto = n.Length > primeiro.Length ? n.Substring(primeiro.Length + 1) : "";
-                foreach (GameObject g in s_todos.ToArray())
-                    if (!g.m_destruido && g.transform.parent == null && g.name == primeiro && g.activeInHierarchy)
-                    {
-                        if (resto == "") return g;
-                        Transform t = g.transform.Find(resto);
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
-            foreach (GameObject g in s_todos.ToArray())
-                if (!g.m_destruido && g.name == name && g.activeInHierarchy) return g;
-            return null;
-        }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => s_todos.FirstOrDefault(g => !g.m_destruido && g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => s_todos.Where(g => !g.m_destruido && g.activeInHierarchy && g.tag == tag).ToArray();
-    }
-
-    public partial struct Scene
-    {
-        public string name => "Main";
-        public bool IsValid() => true;
     }
 
     public partial class Component : Object
@@ -325,35 +223,16 @@ namespace UnityEngine
         public GameObject gameObject => m_gameObject;
         public Transform transform => m_gameObject?.m_transform;
         public override string name { get => m_gameObject != null ? m_gameObject.name : base.name; set { if (m_gameObject != null) m_gameObject.name = value; else base.name = value; } }
-        public string tag { get => m_gameObject.tag; set => m_gameObject.tag = value; }
         public bool CompareTag(string tag) => m_gameObject.CompareTag(tag);
 
         public T GetComponent<T>() => m_gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-        public Component GetComponent(string type) => m_gameObject.GetComponent(type);
         public bool TryGetComponent<T>(out T component) => m_gameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => m_gameObject.TryGetComponent(type, out component);
         public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_gameObject.GetComponents(results);
-        public Component[] GetComponents(Type type) => m_gameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => m_gameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => m_gameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t) => m_gameObject.GetComponentInChildren(t);
-        public Component GetComponentInChildren(Type t, bool includeInactive) => m_gameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>() => m_gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> result) => m_gameObject.GetComponentsInChildren(includeInactive, result);
-        public void GetComponentsInChildren<T>(List<T> results) => m_gameObject.GetComponentsInChildren(results);
-        public Component[] GetComponentsInChildren(Type t) => m_gameObject.GetComponentsInChildren(t);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive) => m_gameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => m_gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => m_gameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type t) => m_gameObject.GetComponentInParent(t);
-        public T[] GetComponentsInParent<T>() => m_gameObject.GetComponentsInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => m_gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => m_gameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => m_gameObject.SendMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component
@@ -382,29 +261,7 @@ namespace UnityEngine
 
     public partial class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) => Corrotinas.Iniciar(this, routine);
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            MethodInfo m = Ciclo.Metodo(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) return null;
-            return Corrotinas.Iniciar(this, (IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
-        }
-        public void StopCoroutine(Coroutine routine) => Corrotinas.Parar(this, routine);
-        public void StopCoroutine(IEnumerator routine) => Corrotinas.Parar(this, routine);
-        public void StopCoroutine(string methodName) => Corrotinas.PararPorNome(this, methodName);
-        public void StopAllCoroutines() => Corrotinas.PararTodas(this);
-
-        public void Invoke(string methodName, float time) => Corrotinas.Agendar(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Corrotinas.Agendar(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Corrotinas.Cancelar(this, null);
-        public void CancelInvoke(string methodName) => Corrotinas.Cancelar(this, methodName);
-        public bool IsInvoking() => Corrotinas.Agendado(this, null);
-        public bool IsInvoking(string methodName) => Corrotinas.Agendado(this, methodName);
     }
 
     public partial class ScriptableObject : Object
@@ -453,7 +310,6 @@ namespace UnityEngine
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         private static List<Transform> Raizes() => GameObject.s_todos.Where(g => g.m_transform.m_parent == null).Select(g => g.m_transform).ToList();
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (parent is not null && parent.m_destruido) parent = null;
@@ -477,13 +333,6 @@ namespace UnityEngine
             bool depois = m_gameObject.activeInHierarchy;
             if (antes != depois) Ciclo.MudouAtivacao(m_gameObject, depois);
         }
-        public void DetachChildren() { foreach (Transform f in m_filhos.ToArray()) f.SetParent(null, true); }
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; t != null; t = t.m_parent)
-                if (ReferenceEquals(t, parent)) return true;
-            return false;
-        }
 
         public Transform Find(string n)
         {
@@ -500,7 +349,6 @@ namespace UnityEngine
             }
             return atual;
         }
-        public Transform FindChild(string n) => Find(n);
 
         // ---- Local and world placement ----
         public virtual Vector3 localPosition { get => m_localPosition; set { m_localPosition = value; hasChanged = true; } }
@@ -518,74 +366,34 @@ namespace UnityEngine
             get => m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation;
             set => localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value;
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale);
 
         public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
 
-        public Matrix4x4 localToWorldMatrix => m_parent == null ? Matrix4x4.TRS(localPosition, m_localRotation, m_localScale) : m_parent.localToWorldMatrix * Matrix4x4.TRS(localPosition, m_localRotation, m_localScale);
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation) { this.localPosition = localPosition; this.localRotation = localRotation; }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation) { position = this.position; rotation = this.rotation; }
 
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localPosition + m_localRotation * Vector3.Scale(m_localScale, p);
             return m_parent == null ? local : m_parent.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             Vector3 q = m_parent == null ? p : m_parent.InverseTransformPoint(p);
             Vector3 r = Quaternion.Inverse(m_localRotation) * (q - localPosition);
             return Dividir(r, m_localScale);
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
         private static Vector3 Dividir(Vector3 a, Vector3 b) => new(b.x != 0 ? a.x / b.x : 0f, b.y != 0 ? a.y / b.y : 0f, b.z != 0 ? a.z / b.z : 0f);
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z));
-        public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-        public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
-
-        public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
         public void Rotate(Vector3 eulers, Space relativeTo)
         {
             Quaternion q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self) localRotation = m_localRotation * q;
             else rotation = q * rotation;
         }
-        public void Rotate(float xAngle, float yAngle, float zAngle) => Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self);
         public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo) => Rotate(new Vector3(xAngle, yAngle, zAngle), relativeTo);
-        public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
-        {
-            if (relativeTo == Space.Self) localRotation = m_localRotation * Quaternion.AngleAxis(angle, axis);
-            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 1E-10f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
     }
 }

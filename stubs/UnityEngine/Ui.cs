@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (the Unity engine) and UnityEngine.UI (uGUI): RectTransform, Canvas,
-// CanvasGroup, Graphic/MaskableGraphic with VertexHelper, Image, RawImage, Text, Font, Button,
+// CanvasGroup, Graphic/MaskableGraphic with VertexHelper, Image, Text, Font, Button,
 // Selectable, Shadow/Outline, layout components and masks. Nothing is drawn; the canvas rebuild
 // at the end of a frame runs OnPopulateMesh on the graphics marked dirty.
 using System;
@@ -14,9 +14,6 @@ namespace UnityEngine
 {
     public partial class RectTransform : Transform
     {
-        public enum Axis { Horizontal = 0, Vertical = 1 }
-        public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
-
         [NonSerialized] internal Vector2 m_anchorMin = new(0.5f, 0.5f);
         [NonSerialized] internal Vector2 m_anchorMax = new(0.5f, 0.5f);
         [NonSerialized] internal Vector2 m_pivot = new(0.5f, 0.5f);
@@ -45,11 +42,6 @@ namespace UnityEngine
         public Vector2 pivot { get => m_pivot; set => m_pivot = value; }
         public Vector2 anchoredPosition { get => m_anchoredPosition; set => m_anchoredPosition = value; }
         public Vector2 sizeDelta { get => m_sizeDelta; set => m_sizeDelta = value; }
-        public Vector3 anchoredPosition3D
-        {
-            get => new(m_anchoredPosition.x, m_anchoredPosition.y, m_localPosition.z);
-            set { m_anchoredPosition = new Vector2(value.x, value.y); m_localPosition.z = value.z; }
-        }
 
         public Vector2 offsetMin
         {
@@ -112,27 +104,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            int i = (int)axis;
-            Vector2 s = m_sizeDelta;
-            s[i] = size - RetanguloDoPai().size[i] * (m_anchorMax[i] - m_anchorMin[i]);
-            m_sizeDelta = s;
-        }
-
-        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-        {
-            int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-            bool fim = edge == Edge.Top || edge == Edge.Right;
-            float ancora = fim ? 1f : 0f;
-            Vector2 a = m_anchorMin; a[i] = ancora; m_anchorMin = a;
-            a = m_anchorMax; a[i] = ancora; m_anchorMax = a;
-            Vector2 s = m_sizeDelta; s[i] = size; m_sizeDelta = s;
-            Vector2 p = m_anchoredPosition;
-            p[i] = fim ? -inset - size * (1f - m_pivot[i]) : inset + size * m_pivot[i];
-            m_anchoredPosition = p;
-        }
-
         public void GetLocalCorners(Vector3[] fourCornersArray)
         {
             Rect r = rect;
@@ -147,8 +118,6 @@ namespace UnityEngine
             GetLocalCorners(fourCornersArray);
             for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
         }
-
-        public void ForceUpdateRectTransforms() { }
     }
 
     public static partial class RectTransformUtility
@@ -160,19 +129,6 @@ namespace UnityEngine
         {
             localPoint = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
             return true;
-        }
-
-        public static bool ScreenPointToWorldPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector3 worldPoint)
-        {
-            worldPoint = new Vector3(screenPoint.x, screenPoint.y, rect.position.z);
-            return true;
-        }
-
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) => RectangleContainsScreenPoint(rect, screenPoint, null);
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-        {
-            ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out Vector2 p);
-            return rect.rect.Contains(p);
         }
 
         public static Bounds CalculateRelativeRectTransformBounds(Transform root, Transform child)
@@ -205,16 +161,8 @@ namespace UnityEngine
     public sealed partial class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; }
-        public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-        public bool pixelPerfect { get; set; }
-        public float planeDistance { get; set; } = 100f;
         public Camera worldCamera { get; set; }
-        public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
         public bool isRootCanvas
         {
             get
@@ -234,11 +182,7 @@ namespace UnityEngine
                 return r;
             }
         }
-        public static void ForceUpdateCanvases() => Graphic.ReconstruirSujos();
     }
-
-    [Flags]
-    public enum AdditionalCanvasShaderChannels { None = 0, TexCoord1 = 1, TexCoord2 = 2, TexCoord3 = 4, Normal = 8, Tangent = 16 }
 
     public sealed partial class CanvasGroup : Behaviour
     {
@@ -251,13 +195,8 @@ namespace UnityEngine
     public sealed partial class CanvasRenderer : Component
     {
         [NonSerialized] internal int m_vertices;
-        private Color m_cor = Color.white;
         private float m_alfa = 1f;
         public bool cull { get; set; }
-        public int materialCount { get; set; }
-        public Color GetColor() => m_cor;
-        public void SetColor(Color color) => m_cor = color;
-        public float GetAlpha() => m_alfa;
         /// <summary>Its own alpha times the alpha of the CanvasGroups above it.</summary>
         public float GetInheritedAlpha()
         {
@@ -275,7 +214,6 @@ namespace UnityEngine
             }
             return a;
         }
-        public void SetAlpha(float alpha) => m_alfa = alpha;
         public void Clear() => m_vertices = 0;
     }
 
@@ -287,16 +225,6 @@ namespace UnityEngine
         public Color32 color;
         public Vector4 uv0;
         public Vector4 uv1;
-        public Vector4 uv2;
-        public Vector4 uv3;
-
-        public static UIVertex simpleVert = new()
-        {
-            position = Vector3.zero,
-            normal = Vector3.back,
-            tangent = new Vector4(1f, 0f, 0f, -1f),
-            color = new Color32(255, 255, 255, 255),
-        };
     }
 
     public enum TextAnchor
@@ -313,15 +241,6 @@ namespace UnityEngine
     public sealed partial class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize { get; set; } = 16;
-        public bool dynamic => true;
-        public Material material { get; set; }
-        public string[] fontNames { get; set; } = Array.Empty<string>();
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new(fontname) { fontSize = size, fontNames = new[] { fontname } };
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new(fontnames.FirstOrDefault() ?? "Font") { fontSize = size, fontNames = fontnames };
-        public static string[] GetOSInstalledFontNames() => new[] { "Arial", "Liberation Sans" };
-        public bool HasCharacter(char c) => true;
     }
 }
 
@@ -333,35 +252,18 @@ namespace UnityEngine.UI
         private readonly List<int> m_indices = new();
 
         public VertexHelper() { }
-        public VertexHelper(Mesh m) { }
 
         public int currentVertCount => m_vertices.Count;
-        public int currentIndexCount => m_indices.Count;
 
         public void Clear() { m_vertices.Clear(); m_indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) => AddVert(position, color, uv0, Vector4.zero, Vector3.back, new Vector4(1f, 0f, 0f, -1f));
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector3 normal, Vector4 tangent)
             => m_vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, normal = normal, tangent = tangent });
-        public void AddVert(Vector3 position, Color32 color, Vector4 uv0, Vector4 uv1, Vector4 uv2, Vector4 uv3, Vector3 normal, Vector4 tangent)
-            => m_vertices.Add(new UIVertex { position = position, color = color, uv0 = uv0, uv1 = uv1, uv2 = uv2, uv3 = uv3, normal = normal, tangent = tangent });
-        public void AddVert(UIVertex v) => m_vertices.Add(v);
         public void AddTriangle(int idx0, int idx1, int idx2)
         {
             m_indices.Add(idx0);
             m_indices.Add(idx1);
             m_indices.Add(idx2);
-        }
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int s = m_vertices.Count;
-            for (int i = 0; i < 4; i++) AddVert(verts[i]);
-            AddTriangle(s, s + 1, s + 2);
-            AddTriangle(s + 2, s + 3, s);
-        }
-        public void AddUIVertexStream(List<UIVertex> verts, List<int> indices)
-        {
-            if (verts != null) m_vertices.AddRange(verts);
-            if (indices != null) m_indices.AddRange(indices);
         }
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
@@ -370,19 +272,10 @@ namespace UnityEngine.UI
             m_vertices.AddRange(verts);
             for (int i = 0; i < verts.Count; i++) m_indices.Add(s + i);
         }
-        public void PopulateUIVertex(ref UIVertex vertex, int i) => vertex = m_vertices[i];
-        public void SetUIVertex(UIVertex vertex, int i) => m_vertices[i] = vertex;
         public void GetUIVertexStream(List<UIVertex> stream)
         {
             stream.Clear();
             foreach (int i in m_indices) stream.Add(m_vertices[i]);
-        }
-        public void FillMesh(Mesh mesh)
-        {
-            mesh.Clear();
-            mesh.vertices = m_vertices.Select(v => v.position).ToArray();
-            mesh.colors32 = m_vertices.Select(v => v.color).ToArray();
-            mesh.triangles = m_indices.ToArray();
         }
         public void Dispose() { }
     }
@@ -397,35 +290,23 @@ namespace UnityEngine.UI
     public abstract partial class Graphic : UIBehaviour
     {
         private static readonly HashSet<Graphic> s_sujos = new();
-        public static Material defaultGraphicMaterial { get; } = new Material((Shader)null) { name = "Default UI Material" };
 
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
-        [SerializeField] protected Material m_Material;
 
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Material defaultMaterial => defaultGraphicMaterial;
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-        public int depth => transform.GetSiblingIndex();
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetVerticesDirty() { if (Vivo(this)) s_sujos.Add(this); }
         public virtual void SetMaterialDirty() { }
         public virtual void SetLayoutDirty() { }
         public virtual void SetNativeSize() { }
-        public virtual void Rebuild(CanvasUpdate update) { }
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => canvasRenderer?.SetColor(targetColor);
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) => canvasRenderer?.SetColor(targetColor);
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) => canvasRenderer?.SetAlpha(alpha);
         public Rect GetPixelAdjustedRect() => rectTransform != null ? rectTransform.rect : default;
-        public Vector2 PixelAdjustPoint(Vector2 point) => point;
-        public virtual bool Raycast(Vector2 sp, Camera eventCamera) => isActiveAndEnabled;
 
         protected override void OnEnable() { base.OnEnable(); SetAllDirty(); }
         protected override void OnDisable() { s_sujos.Remove(this); canvasRenderer?.Clear(); base.OnDisable(); }
@@ -467,29 +348,15 @@ namespace UnityEngine.UI
                 if (cr != null) cr.m_vertices = vh.currentVertCount;
             }
         }
-
-        internal static void Esquecer() => s_sujos.Clear();
     }
-
-    public enum CanvasUpdate { Prelayout = 0, Layout = 1, PostLayout = 2, PreRender = 3, LatePreRender = 4, MaxUpdateValue = 5 }
 
     public abstract partial class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
-        public bool isMaskingGraphic { get; set; }
-        public virtual void RecalculateMasking() { }
-        public virtual void RecalculateClipping() { }
     }
 
     public partial class Image : MaskableGraphic
     {
         public enum Type { Simple = 0, Sliced = 1, Tiled = 2, Filled = 3 }
-        public enum FillMethod { Horizontal = 0, Vertical = 1, Radial90 = 2, Radial180 = 3, Radial360 = 4 }
-        public enum OriginHorizontal { Left = 0, Right = 1 }
-        public enum OriginVertical { Bottom = 0, Top = 1 }
-        public enum Origin90 { BottomLeft = 0, TopLeft = 1, TopRight = 2, BottomRight = 3 }
-        public enum Origin180 { Bottom = 0, Left = 1, Top = 2, Right = 3 }
-        public enum Origin360 { Bottom = 0, Right = 1, Top = 2, Left = 3 }
 
         [SerializeField] private Sprite m_Sprite;
         [NonSerialized] private Sprite m_OverrideSprite;
@@ -497,37 +364,12 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set { m_OverrideSprite = value; SetAllDirty(); } }
         public Type type { get; set; }
-        public FillMethod fillMethod { get; set; } = FillMethod.Radial360;
-        public float fillAmount { get => m_fill; set { m_fill = Mathf.Clamp01(value); SetVerticesDirty(); } }
-        private float m_fill = 1f;
-        public int fillOrigin { get; set; }
-        public bool fillClockwise { get; set; } = true;
-        public bool fillCenter { get; set; } = true;
         public bool preserveAspect { get; set; }
-        public bool useSpriteMesh { get; set; }
-        public float pixelsPerUnitMultiplier { get; set; } = 1f;
-        public float alphaHitTestMinimumThreshold { get; set; }
-        public bool hasBorder => sprite != null && sprite.border.sqrMagnitude > 0f;
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
-        public float preferredWidth => overrideSprite != null ? overrideSprite.rect.width : 0f;
-        public float preferredHeight => overrideSprite != null ? overrideSprite.rect.height : 0f;
         public override void SetNativeSize()
         {
             if (overrideSprite != null && rectTransform != null)
                 rectTransform.sizeDelta = overrideSprite.rect.size;
-        }
-    }
-
-    public partial class RawImage : MaskableGraphic
-    {
-        [SerializeField] private Texture m_Texture;
-        public Texture texture { get => m_Texture; set { m_Texture = value; SetAllDirty(); } }
-        public Rect uvRect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-        public override Texture mainTexture => m_Texture;
-        public override void SetNativeSize()
-        {
-            if (m_Texture != null && rectTransform != null)
-                rectTransform.sizeDelta = new Vector2(m_Texture.width * uvRect.width, m_Texture.height * uvRect.height);
         }
     }
 
@@ -547,7 +389,6 @@ namespace UnityEngine.UI
         public HorizontalWrapMode horizontalOverflow { get; set; }
         public VerticalWrapMode verticalOverflow { get; set; }
         public float lineSpacing { get; set; } = 1f;
-        public bool alignByGeometry { get; set; }
         public override Texture mainTexture => null;
 
         // Metrics of a plain font: a glyph is half the font size wide, a line 1.15 times its size.
@@ -579,11 +420,6 @@ namespace UnityEngine.UI
                 return Linhas(largura).Count * fontSize * 1.15f * lineSpacing;
             }
         }
-        public float minWidth => 0f;
-        public float minHeight => 0f;
-        public float flexibleWidth => -1f;
-        public float flexibleHeight => -1f;
-        public float pixelsPerUnit => 1f;
     }
 
     public partial struct ColorBlock : IEquatable<ColorBlock>
@@ -617,8 +453,6 @@ namespace UnityEngine.UI
 
     public partial class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler
     {
-        public enum Transition { None = 0, ColorTint = 1, SpriteSwap = 2, Animation = 3 }
-
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] private Graphic m_TargetGraphic;
@@ -627,10 +461,7 @@ namespace UnityEngine.UI
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Transition transition { get; set; } = Transition.ColorTint;
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
-        public Navigation navigation { get; set; }
 
         protected override void Awake()
         {
@@ -656,16 +487,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_pressionado = false; }
         public virtual void OnPointerEnter(PointerEventData eventData) => m_sobre = true;
         public virtual void OnPointerExit(PointerEventData eventData) => m_sobre = false;
-        public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
-        protected bool IsHighlighted() => m_sobre;
-        protected bool IsPressed() => m_pressionado && m_sobre;
-    }
-
-    public partial struct Navigation
-    {
-        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
-        public Mode mode { get; set; }
-        public static Navigation defaultNavigation => new() { mode = Mode.Automatic };
     }
 
     public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -708,7 +529,6 @@ namespace UnityEngine.UI
 
         public Color effectColor { get => m_EffectColor; set { m_EffectColor = value; graphic?.SetVerticesDirty(); } }
         public Vector2 effectDistance { get => m_EffectDistance; set { m_EffectDistance = value; graphic?.SetVerticesDirty(); } }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set { m_UseGraphicAlpha = value; graphic?.SetVerticesDirty(); } }
 
         protected void ApplyShadow(List<UIVertex> verts, Color32 color, int start, int end, float x, float y)
         {
@@ -785,66 +605,21 @@ namespace UnityEngine.UI
 
     public abstract partial class LayoutGroup : UIBehaviour
     {
-        public RectOffset padding { get; set; } = new RectOffset();
-        public TextAnchor childAlignment { get; set; }
     }
 
     public partial class ContentSizeFitter : UIBehaviour
     {
-        public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
-        public FitMode horizontalFit { get; set; }
-        public FitMode verticalFit { get; set; }
     }
 
     public partial class Mask : UIBehaviour
     {
-        public bool showMaskGraphic { get; set; } = true;
-        public RectTransform rectTransform => transform as RectTransform;
     }
 
     public partial class RectMask2D : UIBehaviour
     {
-        public Vector4 padding { get; set; }
-        public Vector2Int softness { get; set; }
-        public RectTransform rectTransform => transform as RectTransform;
-    }
-
-    public partial class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize = 0, ScaleWithScreenSize = 1, ConstantPhysicalSize = 2 }
-        public enum ScreenMatchMode { MatchWidthOrHeight = 0, Expand = 1, Shrink = 2 }
-        public ScaleMode uiScaleMode { get; set; }
-        public Vector2 referenceResolution { get; set; } = new(800f, 600f);
-        public ScreenMatchMode screenMatchMode { get; set; }
-        public float matchWidthOrHeight { get; set; }
-        public float scaleFactor { get; set; } = 1f;
-        public float referencePixelsPerUnit { get; set; } = 100f;
-    }
-
-    public partial class GraphicRaycaster : BaseRaycaster
-    {
-        public bool ignoreReversedGraphics { get; set; } = true;
     }
 }
 
 namespace UnityEngine
 {
-    [Serializable]
-    public partial class RectOffset
-    {
-        [SerializeField] private int m_Left;
-        [SerializeField] private int m_Right;
-        [SerializeField] private int m_Top;
-        [SerializeField] private int m_Bottom;
-
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { m_Left = left; m_Right = right; m_Top = top; m_Bottom = bottom; }
-
-        public int left { get => m_Left; set => m_Left = value; }
-        public int right { get => m_Right; set => m_Right = value; }
-        public int top { get => m_Top; set => m_Top = value; }
-        public int bottom { get => m_Bottom; set => m_Bottom = value; }
-        public int horizontal => m_Left + m_Right;
-        public int vertical => m_Top + m_Bottom;
-    }
 }

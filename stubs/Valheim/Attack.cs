@@ -19,21 +19,13 @@ public partial class Attack
 
     public AttackType m_attackType = AttackType.Horizontal;
     public string m_attackAnimation = "";
-    public int m_attackRandomAnimations;
-    public bool m_consumeItem;
-    public bool m_hitTerrain = true;
     public float m_attackStamina = 20f;
     public float m_attackEitr;
-    public float m_attackHealth;
-    public float m_attackHealthPercentage;
-    public float m_speedFactor = 0.2f;
     public float m_damageMultiplier = 1f;
     public float m_forceMultiplier = 1f;
     public float m_staggerMultiplier = 1f;
     public float m_attackRange = 1.5f;
-    public float m_attackHeight = 0.6f;
     public float m_attackAngle = 90f;
-    public float m_attackRayWidth;
     public float m_raiseSkillAmount = 1f;
     public float m_attackDuration = 0.6f;
     public bool m_bowDraw;
@@ -42,23 +34,14 @@ public partial class Attack
     public float m_drawEitrDrain;
     public bool m_requiresReload;
     public float m_reloadTime = 2f;
-    public float m_reloadStaminaDrain;
     public GameObject m_attackProjectile;
     public float m_projectileVel = 10f;
     public float m_projectileVelMin = 2f;
     public float m_projectileAccuracy = 10f;
     public float m_projectileAccuracyMin = 20f;
     public AnimationCurve m_drawVelocityCurve;
-    public bool m_useCharacterFacing;
-    public float m_launchAngle;
     public int m_projectiles = 1;
-    public int m_projectileBursts = 1;
-    public float m_burstInterval;
-    public bool m_destroyPreviousProjectile;
     public float m_attackHitNoise;
-    public EffectList m_hitEffect = new EffectList();
-    public EffectList m_startEffect = new EffectList();
-    public EffectList m_triggerEffect = new EffectList();
 
     [NonSerialized] public Humanoid m_character;
     [NonSerialized] public ItemDrop.ItemData m_weapon;

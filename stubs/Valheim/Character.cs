@@ -27,15 +27,11 @@ public partial class Character : MonoBehaviour
     public static readonly List<Character> s_characters = new List<Character>();
 
     public string m_name = "";
-    public string m_group = "";
     public Faction m_faction = Faction.AnimalsVeg;
     public bool m_boss;
-    public string m_bossEvent = "";
-    public string m_defeatSetGlobalKey = "";
     public float m_health = 10f;
     public HitData.DamageModifiers m_damageModifiers;
     public bool m_staggerWhenBlocked = true;
-    public float m_staggerDamageFactor;
     public bool m_tamed;
     public int m_level = 1;
     public float m_walkSpeed = 2f;
@@ -43,7 +39,6 @@ public partial class Character : MonoBehaviour
     public float m_height = 1.8f;
     public GameObject m_visual;
     public EffectList m_hitEffects = new EffectList();
-    public EffectList m_critHitEffects = new EffectList();
     public EffectList m_deathEffects = new EffectList();
 
     public ZNetView m_nview;
@@ -117,7 +112,6 @@ public partial class Character : MonoBehaviour
     public virtual bool IsDead() => m_dead;
     public bool IsOnGround() => true;
     public bool IsSwimming() => false;
-    public bool IsFlying() => false;
     public virtual bool IsSitting() => false;
     public virtual bool IsCrouching() => false;
     public virtual bool IsAttached() => false;

@@ -20,13 +20,7 @@ public partial class EffectList
         public bool m_enabled = true;
         public int m_variant = -1;
         public bool m_attach;
-        public bool m_follow;
-        public bool m_inheritParentRotation;
-        public bool m_inheritParentScale;
-        public bool m_multiplyParentVisualScale;
-        public bool m_randomRotation;
         public bool m_scale;
-        public string m_childTransform = "";
     }
 
     public EffectData[] m_effectPrefabs = new EffectData[0];
@@ -45,13 +39,6 @@ public partial class EffectList
             criados.Add(go);
         }
         return criados.ToArray();
-    }
-
-    public bool HasEffects()
-    {
-        foreach (EffectData efeito in m_effectPrefabs)
-            if (efeito != null && efeito.m_enabled && efeito.m_prefab != null) return true;
-        return false;
     }
 }
 
@@ -99,18 +86,12 @@ public partial class VisEquipment : MonoBehaviour
 public partial class ZSyncAnimation : MonoBehaviour
 {
     public readonly List<string> m_triggers = new List<string>();
-    public readonly Dictionary<string, object> m_values = new Dictionary<string, object>();
 
     public void SetTrigger(string name) => m_triggers.Add(name);
-    public void SetBool(string name, bool value) => m_values[name] = value;
-    public void SetFloat(string name, float value) => m_values[name] = value;
-    public void SetInt(string name, int value) => m_values[name] = value;
 }
 
 public partial class ZSyncTransform : MonoBehaviour
 {
-    public bool m_syncPosition = true;
-    public bool m_syncRotation = true;
 }
 
 // The animation events of a character's model; the game calls CustomLateUpdate each frame.
@@ -147,9 +128,7 @@ public partial class CharacterDrop : MonoBehaviour
         public int m_amountMin = 1;
         public int m_amountMax = 1;
         public float m_chance = 1f;
-        public bool m_onePerPlayer;
         public bool m_levelMultiplier = true;
-        public bool m_dontScale;
     }
 
     public Vector3 m_spawnOffset = Vector3.zero;
@@ -201,16 +180,10 @@ public partial class Piece : MonoBehaviour
     {
         public ItemDrop m_resItem;
         public int m_amount = 1;
-        public int m_extraAmountOnlyOneIngredient;
         public int m_amountPerLevel = 1;
-        public bool m_recover = true;
 
         public int GetAmount(int qualityLevel) => qualityLevel <= 1 ? m_amount : (qualityLevel - 1) * m_amountPerLevel;
     }
-
-    public string m_name = "";
-    public string m_description = "";
-    public Requirement[] m_resources = new Requirement[0];
 }
 
 public partial class Recipe : ScriptableObject
@@ -218,18 +191,7 @@ public partial class Recipe : ScriptableObject
     public ItemDrop m_item;
     public int m_amount = 1;
     public bool m_enabled = true;
-    public float m_qualityResultAmountMultiplier = 1f;
-    public int m_listSortWeight = 100;
-    public CraftingStation m_craftingStation;
-    public CraftingStation m_repairStation;
-    public int m_minStationLevel = 1;
-    public bool m_requireOnlyOneIngredient;
     public Piece.Requirement[] m_resources = new Piece.Requirement[0];
-}
-
-public partial class CraftingStation : MonoBehaviour
-{
-    public string m_name = "";
 }
 
 public partial class Trader : MonoBehaviour
@@ -240,7 +202,6 @@ public partial class Trader : MonoBehaviour
         public ItemDrop m_prefab;
         public int m_stack = 1;
         public int m_price = 100;
-        public string m_requiredGlobalKey = "";
     }
 
     public string m_name = "";
@@ -251,37 +212,12 @@ public partial class Trader : MonoBehaviour
 public partial class OfferingBowl : MonoBehaviour
 {
     public string m_name = "Offer";
-    public string m_useItemText = "Use";
     public ItemDrop m_bossItem;
     public int m_bossItems = 1;
     public GameObject m_bossPrefab;
-    public ItemDrop m_itemPrefab;
     public bool m_useItemStands;
     public string m_itemStandPrefix = "";
     public float m_itemstandMaxRange = 20f;
-    public float m_spawnBossDistance = 5f;
-
-    // The items are taken and the boss appears next to the altar.
-    public bool UseItem(Humanoid user, ItemDrop.ItemData item)
-    {
-        if (m_bossItem == null || m_bossPrefab == null || item == null) return false;
-        if (item.m_shared.m_name != m_bossItem.m_itemData.m_shared.m_name)
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_offerwrong");
-            return false;
-        }
-        Inventory inventario = user.GetInventory();
-        if (inventario.CountItems(m_bossItem.m_itemData.m_shared.m_name) < m_bossItems)
-        {
-            user.Message(MessageHud.MessageType.Center, "$msg_incompleteoffering");
-            return false;
-        }
-        inventario.RemoveItem(m_bossItem.m_itemData.m_shared.m_name, m_bossItems);
-        Vector3 onde = transform.position + transform.forward * m_spawnBossDistance;
-        Object.Instantiate(m_bossPrefab, onde, Quaternion.identity);
-        user.Message(MessageHud.MessageType.Center, "$msg_offerdone");
-        return true;
-    }
 }
 
 public partial class ItemStand : MonoBehaviour
@@ -291,7 +227,6 @@ public partial class ItemStand : MonoBehaviour
 
 public partial class Door : MonoBehaviour
 {
-    public string m_name = "door";
     public ItemDrop m_keyItem;
 }
 
@@ -304,7 +239,6 @@ public partial class Smelter : MonoBehaviour
         public ItemDrop m_to;
     }
 
-    public string m_name = "Smelter";
     public ItemDrop m_fuelItem;
     public int m_fuelPerProduct = 4;
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
@@ -317,10 +251,8 @@ public partial class CookingStation : MonoBehaviour
     {
         public ItemDrop m_from;
         public ItemDrop m_to;
-        public float m_cookTime = 10f;
     }
 
-    public string m_name = "Cooking station";
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
 }
 
@@ -334,7 +266,6 @@ public partial class Fermenter : MonoBehaviour
         public int m_producedItems = 4;
     }
 
-    public string m_name = "Fermenter";
     public List<ItemConversion> m_conversion = new List<ItemConversion>();
 }
 
@@ -380,12 +311,9 @@ public partial class ZoneSystem : MonoBehaviour
         public bool m_enable = true;
         public string m_prefabName = "";
         public SoftReference<GameObject> m_prefab;
-        public int m_quantity = 1;
     }
 
     public List<ZoneLocation> m_locations = new List<ZoneLocation>();
-    public float m_waterLevel = 30f;
-    public readonly HashSet<string> m_globalKeys = new HashSet<string>();
 
     public void Awake()
     {
@@ -394,17 +322,12 @@ public partial class ZoneSystem : MonoBehaviour
 
     // The world is flat: the ground is at height 0.
     public float GetGroundHeight(Vector3 p) => 0f;
-
-    public bool GetGlobalKey(string name) => m_globalKeys.Contains(name);
-    public void SetGlobalKey(string name) => m_globalKeys.Add(name);
 }
 
 public partial class Pickable : MonoBehaviour
 {
     public GameObject m_itemPrefab;
     public int m_amount = 1;
-    public string m_overrideName = "";
-    public float m_respawnTimeMinutes;
     public bool m_picked;
     public ZNetView m_nview;
 
@@ -526,13 +449,6 @@ public static partial class Utils
         int i = nome.IndexOf("(Clone)", StringComparison.Ordinal);
         return (i >= 0 ? nome.Substring(0, i) : nome).Trim();
     }
-
-    public static float DistanceXZ(Vector3 v0, Vector3 v1)
-    {
-        float x = v1.x - v0.x;
-        float z = v1.z - v0.z;
-        return Mathf.Sqrt(x * x + z * z);
-    }
 }
 
 // The game's named buttons over Unity's input.
@@ -563,7 +479,6 @@ public static partial class ZInput
     };
 
     public static bool GetKeyDown(KeyCode key, bool logWarning = true) => Input.GetKeyDown(key);
-    public static bool GetKey(KeyCode key, bool logWarning = true) => Input.GetKey(key);
 }
 
 // The numbers that rise over a hit; they are recorded and printed.

@@ -191,23 +191,6 @@ public partial class HitData
         public DamageModifier m_poison;
         public DamageModifier m_spirit;
 
-        public DamageModifiers Clone() => this;
-
-        public DamageModifier GetModifier(DamageType type) => type switch
-        {
-            DamageType.Blunt => m_blunt,
-            DamageType.Slash => m_slash,
-            DamageType.Pierce => m_pierce,
-            DamageType.Chop => m_chop,
-            DamageType.Pickaxe => m_pickaxe,
-            DamageType.Fire => m_fire,
-            DamageType.Frost => m_frost,
-            DamageType.Lightning => m_lightning,
-            DamageType.Poison => m_poison,
-            DamageType.Spirit => m_spirit,
-            _ => DamageModifier.Normal,
-        };
-
         // What a modifier does to the damage: a multiplier (Ignore counts as Normal).
         public static float Fator(DamageModifier mod) => mod switch
         {
@@ -226,32 +209,21 @@ public partial class HitData
     public bool m_dodgeable = true;
     public bool m_blockable = true;
     public bool m_ranged;
-    public bool m_ignorePVP;
     public short m_toolTier;
     public float m_pushForce;
     public float m_backstabBonus = 1f;
     public float m_staggerMultiplier = 1f;
     public Vector3 m_point = Vector3.zero;
     public Vector3 m_dir = Vector3.zero;
-    public string m_statusEffect = "";
-    public int m_statusEffectHash;
     public float m_skillLevel;
     public short m_itemLevel;
-    public byte m_itemWorldLevel;
     public HitType m_hitType;
     public float m_healthReturn;
-    public float m_radius;
     public Skills.SkillType m_skill;
     public float m_skillRaiseAmount = 1f;
     public ZDOID m_attacker = ZDOID.None;
-    public string m_damageText;
 
     public HitData() { }
-
-    public HitData(float damage)
-    {
-        m_damage.m_damage = damage;
-    }
 
     public HitData Clone() => (HitData)MemberwiseClone();
 
@@ -261,8 +233,6 @@ public partial class HitData
     }
 
     public float GetTotalDamage() => m_damage.GetTotalDamage();
-    public float GetTotalPhysicalDamage() => m_damage.GetTotalPhysicalDamage();
-    public float GetTotalElementalDamage() => m_damage.GetTotalElementalDamage();
     public float GetTotalBlockableDamage() => m_damage.GetTotalBlockableDamage();
 
     public void SetAttacker(Character attacker)
@@ -276,8 +246,6 @@ public partial class HitData
         ZNetView view = ZNetView.Achar(m_attacker);
         return view != null ? view.GetComponent<Character>() : null;
     }
-
-    public bool HaveAttacker() => !m_attacker.IsNone();
 
     // Each type is multiplied by its modifier; the strongest effect is returned for the damage text.
     public void ApplyResistance(DamageModifiers modifiers, out DamageModifier significantModifier)

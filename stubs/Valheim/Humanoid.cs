@@ -5,7 +5,6 @@ using UnityEngine;
 
 public partial class Humanoid : Character
 {
-    public float m_equipStaminaDrain = 10f;
     public float m_blockStaminaDrain = 10f;
     public ItemDrop m_unarmedWeapon;
     public EffectList m_blockEffects = new EffectList();
@@ -138,18 +137,6 @@ public partial class Humanoid : Character
         if (triggerEquipEffects) m_equipEffects.Create(transform.position, Quaternion.identity);
     }
 
-    public void UnequipAllItems()
-    {
-        UnequipItem(m_rightItem, false);
-        UnequipItem(m_leftItem, false);
-        UnequipItem(m_ammoItem, false);
-        UnequipItem(m_helmetItem, false);
-        UnequipItem(m_chestItem, false);
-        UnequipItem(m_legItem, false);
-        UnequipItem(m_shoulderItem, false);
-        UnequipItem(m_utilityItem, false);
-    }
-
     public bool IsItemEquiped(ItemDrop.ItemData item) =>
         item != null && (item == m_rightItem || item == m_leftItem || item == m_ammoItem || item == m_helmetItem
                          || item == m_chestItem || item == m_legItem || item == m_shoulderItem || item == m_utilityItem);
@@ -171,8 +158,6 @@ public partial class Humanoid : Character
         m_visEquipment.SetLeftItem(m_leftItem != null && m_leftItem.m_dropPrefab != null ? m_leftItem.m_dropPrefab.name : "", 0);
     }
 
-    public ItemDrop.ItemData GetRightItem() => m_rightItem;
-    public ItemDrop.ItemData GetLeftItem() => m_leftItem;
     public ItemDrop.ItemData GetAmmoItem() => m_ammoItem;
 
     public ItemDrop.ItemData GetCurrentWeapon()

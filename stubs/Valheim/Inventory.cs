@@ -23,10 +23,7 @@ public partial class Inventory
 
     public int GetWidth() => m_width;
     public int GetHeight() => m_height;
-    public string GetName() => m_name;
     public List<ItemDrop.ItemData> GetAllItems() => m_inventory;
-    public int NrOfItems() => m_inventory.Count;
-    public int GetEmptySlots() => m_width * m_height - m_inventory.Count;
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
 
     public ItemDrop.ItemData GetItemAt(int x, int y)
@@ -43,8 +40,6 @@ public partial class Inventory
                 if (GetItemAt(x, y) == null) return new Vector2i(x, y);
         return new Vector2i(-1, -1);
     }
-
-    public bool HaveEmptySlot() => m_inventory.Count < m_width * m_height;
 
     // A stack of the same item and quality that still has room.
     public ItemDrop.ItemData FindFreeStackItem(string name, int quality, float worldLevel)
@@ -82,15 +77,6 @@ public partial class Inventory
             item.m_gridPos = vaga;
             m_inventory.Add(item);
         }
-        Changed();
-        return true;
-    }
-
-    public bool AddItem(ItemDrop.ItemData item, Vector2i pos)
-    {
-        if (item == null || GetItemAt(pos.x, pos.y) != null) return false;
-        item.m_gridPos = pos;
-        m_inventory.Add(item);
         Changed();
         return true;
     }
@@ -153,32 +139,6 @@ public partial class Inventory
         Changed();
     }
 
-    public void RemoveAll()
-    {
-        m_inventory.Clear();
-        Changed();
-    }
-
-    public int CountItems(string name, int quality = -1, bool matchWorldLevel = true)
-    {
-        int total = 0;
-        foreach (ItemDrop.ItemData item in m_inventory)
-            if ((name == null || item.m_shared.m_name == name) && (quality < 0 || item.m_quality == quality)) total += item.m_stack;
-        return total;
-    }
-
-    public bool HaveItem(string name, bool matchWorldLevel = true) => CountItems(name) > 0;
-
-    public ItemDrop.ItemData GetItem(string name, int quality = -1, bool isPrefabName = false)
-    {
-        foreach (ItemDrop.ItemData item in m_inventory)
-        {
-            string nome = isPrefabName ? (item.m_dropPrefab != null ? item.m_dropPrefab.name : "") : item.m_shared.m_name;
-            if (nome == name && (quality < 0 || item.m_quality == quality)) return item;
-        }
-        return null;
-    }
-
     public ItemDrop.ItemData GetAmmoItem(string ammoName, string matchPrefabName = null)
     {
         foreach (ItemDrop.ItemData item in m_inventory)
@@ -187,15 +147,6 @@ public partial class Inventory
                 && (matchPrefabName == null || item.m_dropPrefab != null && item.m_dropPrefab.name == matchPrefabName))
                 return item;
         return null;
-    }
-
-    public List<ItemDrop.ItemData> GetEquippedItems() => m_inventory.FindAll(i => i.m_equipped);
-
-    public float GetTotalWeight()
-    {
-        float total = 0f;
-        foreach (ItemDrop.ItemData item in m_inventory) total += item.GetWeight();
-        return total;
     }
 
     public void MoveItemToThis(Inventory fromInventory, ItemDrop.ItemData item, int amount, int x, int y)

@@ -9,8 +9,6 @@ public partial class ItemDrop : MonoBehaviour
 {
     public static readonly List<ItemDrop> s_instances = new List<ItemDrop>();
 
-    public bool m_autoPickup = true;
-    public bool m_autoDestroy = true;
     public ItemData m_itemData = new ItemData();
     public ZNetView m_nview;
 
@@ -45,55 +43,24 @@ public partial class ItemDrop : MonoBehaviour
             Trinket = 24,
         }
 
-        public enum AnimationState
-        {
-            Unarmed,
-            OneHanded,
-            TwoHandedClub,
-            Bow,
-            Shield,
-            Torch,
-            LeftTorch,
-            Atgeir,
-            TwoHandedAxe,
-            FishingRod,
-            Crossbow,
-            Knives,
-            Staves,
-            Greatsword,
-            MagicItem,
-            DualAxes,
-        }
-
         [Serializable]
         public partial class SharedData
         {
             public string m_name = "";
-            public string m_dlc = "";
             public ItemType m_itemType = ItemType.Misc;
             public Sprite[] m_icons = new Sprite[0];
-            public ItemType m_attachOverride;
             public string m_description = "";
             public int m_maxStackSize = 1;
-            public bool m_autoStack = true;
             public int m_maxQuality = 1;
-            public float m_scaleByQuality;
             public float m_weight = 1f;
-            public float m_scaleWeightByQuality;
             public int m_value;
             public bool m_teleportable = true;
             public bool m_questItem;
             public float m_equipDuration = 1f;
-            public int m_variants;
-            public float m_armor;
-            public float m_armorPerLevel = 1f;
             public bool m_useDurability;
-            public float m_useDurabilityDrain = 1f;
-            public float m_durabilityDrain;
             public float m_maxDurability = 100f;
             public float m_durabilityPerLevel = 50f;
             public bool m_canBeReparied = true;
-            public bool m_destroyBroken = true;
             public float m_movementModifier;
             public float m_food;
             public float m_foodStamina;
@@ -101,7 +68,6 @@ public partial class ItemDrop : MonoBehaviour
             public float m_foodBurnTime;
             public float m_foodRegen;
             public Skills.SkillType m_skillType = Skills.SkillType.Swords;
-            public AnimationState m_animationState = AnimationState.OneHanded;
             public int m_toolTier;
             public HitData.DamageTypes m_damages;
             public HitData.DamageTypes m_damagesPerLevel;
@@ -109,24 +75,18 @@ public partial class ItemDrop : MonoBehaviour
             public float m_backstabBonus = 4f;
             public bool m_dodgeable;
             public bool m_blockable;
-            public bool m_tamedOnly;
-            public bool m_alwaysRotate;
-            public StatusEffect m_attackStatusEffect;
             public StatusEffect m_consumeStatusEffect;
-            public StatusEffect m_equipStatusEffect;
             public float m_blockPower = 10f;
             public float m_blockPowerPerLevel;
             public float m_deflectionForce;
             public float m_deflectionForcePerLevel;
             public float m_timedBlockBonus = 1.5f;
-            public float m_perfectBlockStaggerDuration;
             public float m_blockAdrenaline;
             public float m_perfectBlockAdrenaline;
             public Attack m_attack = new Attack();
             public Attack m_secondaryAttack = new Attack();
             public string m_ammoType = "";
             public ItemDrop m_appendToolTip;
-            public int m_aiAttackRange = 2;
         }
 
         public int m_stack = 1;
@@ -135,14 +95,12 @@ public partial class ItemDrop : MonoBehaviour
         public int m_variant;
         public int m_worldLevel;
         public bool m_equipped;
-        public bool m_pickedUp;
         public SharedData m_shared = new SharedData();
         public Vector2i m_gridPos = Vector2i.zero;
         public long m_crafterID;
         public string m_crafterName = "";
         public Dictionary<string, string> m_customData = new Dictionary<string, string>();
         [NonSerialized] public GameObject m_dropPrefab;
-        [NonSerialized] public float m_lastAttackTime;
 
         // Another stack of the same item: the shared data stays shared.
         public ItemData Clone()
@@ -226,12 +184,7 @@ public partial class ItemDrop : MonoBehaviour
             return poder + poder * skillFactor * 0.5f;
         }
 
-        public float GetBaseBlockPower() => GetBaseBlockPower(m_quality);
         public float GetBaseBlockPower(int quality) => m_shared.m_blockPower + Mathf.Max(0, quality - 1) * m_shared.m_blockPowerPerLevel;
-
-        public float GetDeflectionForce() => m_shared.m_deflectionForce + Mathf.Max(0, m_quality - 1) * m_shared.m_deflectionForcePerLevel;
-
-        public float GetArmor() => m_shared.m_armor + Mathf.Max(0, m_quality - 1) * m_shared.m_armorPerLevel;
 
         // Stamina per second while a bow is drawn.
         public float GetDrawStaminaDrain()
@@ -322,18 +275,6 @@ public partial class ItemDrop : MonoBehaviour
     public virtual void OnDestroy()
     {
         s_instances.Remove(this);
-    }
-
-    public string GetHoverName() => Localization.instance != null ? Localization.instance.Localize(m_itemData.m_shared.m_name) : m_itemData.m_shared.m_name;
-
-    // The item leaves the world into the player's inventory.
-    public bool Pickup(Humanoid character)
-    {
-        if (character == null || !character.GetInventory().AddItem(m_itemData)) return false;
-        character.Message(MessageHud.MessageType.TopLeft, "$msg_added " + m_itemData.m_shared.m_name, m_itemData.m_stack, m_itemData.GetIcon());
-        if (ZNetScene.instance != null) ZNetScene.instance.Destroy(gameObject);
-        else Destroy(gameObject);
-        return true;
     }
 
     // A stack of this item in the world, where a creature died or a player dropped it.

@@ -31,24 +31,10 @@ public partial class ObjectDB : MonoBehaviour
         return null;
     }
 
-    public GameObject GetItemPrefab(int hash)
-    {
-        foreach (GameObject item in m_items)
-            if (item != null && item.name.GetStableHashCode() == hash) return item;
-        return null;
-    }
-
     public StatusEffect GetStatusEffect(int nameHash)
     {
         foreach (StatusEffect efeito in m_StatusEffects)
             if (efeito != null && efeito.NameHash() == nameHash) return efeito;
-        return null;
-    }
-
-    public Recipe GetRecipe(ItemDrop.ItemData item)
-    {
-        foreach (Recipe receita in m_recipes)
-            if (receita != null && receita.m_item != null && receita.m_item.m_itemData.m_shared.m_name == item.m_shared.m_name) return receita;
         return null;
     }
 }
@@ -76,27 +62,10 @@ public partial class ZNetScene : MonoBehaviour
         return null;
     }
 
-    public GameObject GetPrefab(int hash)
-    {
-        foreach (GameObject prefab in m_prefabs)
-            if (prefab != null && prefab.name.GetStableHashCode() == hash) return prefab;
-        return null;
-    }
-
-    public GameObject FindInstance(ZDOID id)
-    {
-        ZNetView view = ZNetView.Achar(id);
-        return view != null ? view.gameObject : null;
-    }
-
-    public GameObject FindInstance(ZDO zdo) => zdo != null ? FindInstance(zdo.m_uid) : null;
-
     public void Destroy(GameObject go)
     {
         Object.Destroy(go);
     }
-
-    public bool IsAreaReady(Vector3 point) => true;
 }
 
 public partial class Localization
@@ -120,10 +89,6 @@ public partial class Localization
         OnLanguageChange?.Invoke();
     }
 
-    public List<string> GetLanguages() => new List<string> { "English", "Portuguese_Brazilian", "Spanish", "German", "French" };
-
-    public void AddWord(string key, string value) => m_translations[key] = value;
-
     // Each $token of the table (words added here, then the world's own) is replaced; unknown
     // tokens stay as written.
     public string Localize(string text)
@@ -134,20 +99,12 @@ public partial class Localization
                 ? valor
                 : m.Value);
     }
-
-    public string Localize(string text, params string[] words)
-    {
-        string feito = Localize(text);
-        for (int i = 0; i < words.Length; i++) feito = feito.Replace("$" + (i + 1), Localize(words[i]));
-        return feito;
-    }
 }
 
 // The main menu: the game's content is there, so the mods can clone it.
 public partial class FejdStartup : MonoBehaviour
 {
     public static FejdStartup m_instance;
-    public static FejdStartup instance => m_instance;
 
     public void Awake()
     {
@@ -164,7 +121,6 @@ public partial class Game : MonoBehaviour
     public static Game instance;
     public static float m_carryWeightRate = 1f;
     public static float m_eitrRate = 1f;
-    public static float m_staminaRate = 1f;
 
     public float m_worldLevelGearBaseDamage = 8f;
     public string m_perfil;
@@ -204,8 +160,6 @@ public partial class Game : MonoBehaviour
         go.transform.SetParent(m_gui.transform, false);
         return go.AddComponent<T>();
     }
-
-    public static bool IsPaused() => false;
 
     public void SavePlayerProfile(bool setLogoutPoint)
     {

@@ -208,8 +208,6 @@ public partial class Player : Humanoid
         }
     }
 
-    public float GetBaseFoodHP() => m_baseHP;
-
     // Maximums follow food; stamina and eitr come back after a pause, health every few seconds.
     public void UpdateStats(float dt)
     {
@@ -249,10 +247,8 @@ public partial class Player : Humanoid
 
     public float GetStamina() => m_stamina;
     public float GetMaxStamina() => m_maxStamina;
-    public float GetStaminaPercentage() => m_maxStamina > 0f ? m_stamina / m_maxStamina : 0f;
     public float GetEitr() => m_eitr;
     public float GetMaxEitr() => m_maxEitr;
-    public float GetEitrPercentage() => m_maxEitr > 0f ? m_eitr / m_maxEitr : 0f;
 
     public void AddStamina(float v)
     {

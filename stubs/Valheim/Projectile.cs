@@ -15,15 +15,12 @@ public partial class Projectile : MonoBehaviour
     public bool m_blockable;
     public float m_attackForce;
     public float m_backstabBonus = 4f;
-    public string m_statusEffect = "";
     public float m_healthReturn;
-    public bool m_canHitWater;
     public float m_ttl = 4f;
     public float m_gravity;
     public float m_drag;
     public float m_rayRadius;
     public float m_hitNoise = 50f;
-    public bool m_stayAfterHitStatic;
     public EffectList m_hitEffects = new EffectList();
     public EffectList m_hitWaterEffects = new EffectList();
     public float m_raiseSkillAmount = 1f;

@@ -76,25 +76,13 @@ public partial class ZDO
     }
 
     public bool IsValid() => !m_uid.IsNone();
-    public ZDOID GetZDOID() => m_uid;
-    public bool IsOwner() => true;
-    public long GetOwner() => ZNet.GetUID();
-    public int GetPrefab() => m_prefab;
 
     public void Set(int hash, int value, bool okForNotOwner = false) => m_values[hash] = value;
     public void Set(int hash, long value) => m_values[hash] = value;
     public void Set(int hash, float value) => m_values[hash] = value;
     public void Set(int hash, bool value) => m_values[hash] = value ? 1 : 0;
     public void Set(int hash, string value) => m_values[hash] = value;
-    public void Set(int hash, Vector3 value) => m_values[hash] = value;
-    public void Set(int hash, ZDOID value) => m_values[hash] = value;
-    public void Set(string name, int value) => Set(name.GetStableHashCode(), value);
-    public void Set(string name, long value) => Set(name.GetStableHashCode(), value);
-    public void Set(string name, float value) => Set(name.GetStableHashCode(), value);
     public void Set(string name, bool value) => Set(name.GetStableHashCode(), value);
-    public void Set(string name, string value) => Set(name.GetStableHashCode(), value);
-    public void Set(string name, Vector3 value) => Set(name.GetStableHashCode(), value);
-    public void Set(string name, ZDOID value) => Set(name.GetStableHashCode(), value);
 
     public int GetInt(int hash, int defaultValue = 0) =>
         m_values.TryGetValue(hash, out object v) && v is int i ? i : defaultValue;
@@ -106,18 +94,8 @@ public partial class ZDO
         m_values.TryGetValue(hash, out object v) && v is int i ? i != 0 : defaultValue;
     public string GetString(int hash, string defaultValue = "") =>
         m_values.TryGetValue(hash, out object v) && v is string s ? s : defaultValue;
-    public Vector3 GetVec3(int hash, Vector3 defaultValue) =>
-        m_values.TryGetValue(hash, out object v) && v is Vector3 p ? p : defaultValue;
-    public ZDOID GetZDOID(int hash) =>
-        m_values.TryGetValue(hash, out object v) && v is ZDOID id ? id : ZDOID.None;
 
-    public int GetInt(string name, int defaultValue = 0) => GetInt(name.GetStableHashCode(), defaultValue);
-    public long GetLong(string name, long defaultValue = 0L) => GetLong(name.GetStableHashCode(), defaultValue);
-    public float GetFloat(string name, float defaultValue = 0f) => GetFloat(name.GetStableHashCode(), defaultValue);
     public bool GetBool(string name, bool defaultValue = false) => GetBool(name.GetStableHashCode(), defaultValue);
-    public string GetString(string name, string defaultValue = "") => GetString(name.GetStableHashCode(), defaultValue);
-    public Vector3 GetVec3(string name, Vector3 defaultValue) => GetVec3(name.GetStableHashCode(), defaultValue);
-    public ZDOID GetZDOID(string name) => GetZDOID(name.GetStableHashCode());
 }
 
 // The network face of a game object: its ZDO and its own RPCs.
@@ -148,12 +126,8 @@ public partial class ZNetView : MonoBehaviour
     public bool IsValid() => m_zdo != null && m_zdo.IsValid();
     public bool IsOwner() => m_zdo != null;
     public ZDO GetZDO() => m_zdo;
-    public void ClaimOwnership() { }
 
-    public void Register(string name, Action<long> f) => m_functions[name] = f;
     public void Register<T>(string name, Action<long, T> f) => m_functions[name] = f;
-    public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name] = f;
-    public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_functions[name] = f;
 
     public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(0L, method, parameters);
 
@@ -185,15 +159,10 @@ public partial class ZRoutedRpc
         s_instance = this;
     }
 
-    public void Register(string name, Action<long> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T>(string name, Action<long, T> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T, U>(string name, Action<long, T, U> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T, U, V>(string name, Action<long, T, U, V> f) => m_functions[name.GetStableHashCode()] = f;
     public void Register<T, U, V, B>(string name, Action<long, T, U, V, B> f) => m_functions[name.GetStableHashCode()] = f;
-
-    // To the server: this machine is the server.
-    public void InvokeRoutedRPC(string methodName, params object[] parameters) =>
-        InvokeRoutedRPC(ZNet.GetUID(), methodName, parameters);
 
     // Everybody (0) and this machine's own id reach the handler here; no other peer exists.
     public void InvokeRoutedRPC(long targetPeerID, string methodName, params object[] parameters)
@@ -245,9 +214,6 @@ public partial class ZNet : MonoBehaviour
     }
 
     public static long GetUID() => LocalUID;
-    public bool IsServer() => true;
-    public bool IsDedicated() => false;
-    public static bool IsSinglePlayer => true;
 
     public ZDOID LocalPlayerCharacterID =>
         Player.m_localPlayer != null ? Player.m_localPlayer.GetZDOID() : ZDOID.None;
@@ -271,5 +237,4 @@ public partial class ZNet : MonoBehaviour
 
     // The network time follows the game clock.
     public DateTime GetTime() => m_inicio.AddSeconds(Time.time);
-    public double GetTimeSeconds() => GetTime().Ticks / 10000000.0;
 }

@@ -6,22 +6,10 @@ using UnityEngine;
 
 public partial class SEMan
 {
-    public static readonly int s_statusEffectRested = "Rested".GetStableHashCode();
-    public static readonly int s_statusEffectEncumbered = "Encumbered".GetStableHashCode();
-    public static readonly int s_statusEffectSoftDeath = "SoftDeath".GetStableHashCode();
-    public static readonly int s_statusEffectWet = "Wet".GetStableHashCode();
-    public static readonly int s_statusEffectShelter = "Shelter".GetStableHashCode();
-    public static readonly int s_statusEffectCampFire = "CampFire".GetStableHashCode();
-    public static readonly int s_statusEffectResting = "Resting".GetStableHashCode();
     public static readonly int s_statusEffectCold = "Cold".GetStableHashCode();
     public static readonly int s_statusEffectFreezing = "Freezing".GetStableHashCode();
     public static readonly int s_statusEffectBurning = "Burning".GetStableHashCode();
-    public static readonly int s_statusEffectFrost = "Frost".GetStableHashCode();
-    public static readonly int s_statusEffectLightning = "Lightning".GetStableHashCode();
     public static readonly int s_statusEffectPoison = "Poison".GetStableHashCode();
-    public static readonly int s_statusEffectSmoked = "Smoked".GetStableHashCode();
-    public static readonly int s_statusEffectSpirit = "Spirit".GetStableHashCode();
-    public static readonly int s_statusEffectTared = "Tared".GetStableHashCode();
 
     public readonly List<StatusEffect> m_statusEffects = new List<StatusEffect>();
     public readonly List<StatusEffect> m_removeStatusEffects = new List<StatusEffect>();

@@ -39,8 +39,6 @@ public partial class Skills : MonoBehaviour
     public partial class SkillDef
     {
         public SkillType m_skill = SkillType.Swords;
-        public Sprite m_icon;
-        public string m_description = "";
         public float m_increseStep = 1f;
     }
 
@@ -69,12 +67,8 @@ public partial class Skills : MonoBehaviour
         }
 
         public float GetNextLevelRequirement() => Mathf.Pow(m_level + 1f, 1.5f) * 0.5f + 0.5f;
-        public float GetLevelPercentage() => m_level >= 100f ? 0f : Mathf.Clamp01(m_accumulator / GetNextLevelRequirement());
     }
 
-    public float m_DeathLowerFactor = 0.25f;
-    public bool m_useSkillCap;
-    public float m_totalSkillCap = 600f;
     public List<SkillDef> m_skills = new List<SkillDef>();
 
     public readonly Dictionary<SkillType, Skill> m_skillData = new Dictionary<SkillType, Skill>();

@@ -7,23 +7,15 @@ using UnityEngine;
 public partial class StatusEffect : ScriptableObject
 {
     public string m_name = "";
-    public string m_category = "";
     public Sprite m_icon;
-    public bool m_flashIcon;
-    public bool m_cooldownIcon;
     public string m_tooltip = "";
     public string m_startMessage = "";
     public string m_stopMessage = "";
     public float m_ttl;
-    public EffectList m_startEffects = new EffectList();
-    public EffectList m_stopEffects = new EffectList();
-    public float m_cooldown;
-    public string m_activationAnimation = "gpower";
 
     public Character m_character;
     public float m_time;
     public int m_nameHash;
-    public bool m_isNew = true;
 
     public StatusEffect Clone()
     {
@@ -64,9 +56,7 @@ public partial class StatusEffect : ScriptableObject
     }
 
     public float GetRemaningTime() => m_ttl - m_time;
-    public float GetDuration() => m_time;
 
-    public virtual string GetTooltipString() => m_tooltip;
     public virtual string GetIconText() => m_ttl > 0f ? GetTimeString(m_ttl - m_time) : "";
 
     // Hooks SEMan passes to every active effect; the plain effect changes nothing.
@@ -106,7 +96,6 @@ public partial class SE_Stats : StatusEffect
     public float m_healthRegenMultiplier = 1f;
     public Skills.SkillType m_modifyAttackSkill;
     public float m_damageModifier = 1f;
-    public HitData.DamageModifiers m_mods;
 
     public override void ModifySpeed(float baseSpeed, ref float speed)
     {
@@ -268,8 +257,6 @@ public partial class SE_Shield : StatusEffect
     public float m_damage;
     public Skills.SkillType m_levelUpSkillOnBreak;
     public float m_levelUpSkillFactor = 1f;
-    public EffectList m_breakEffects = new EffectList();
-    public EffectList m_hitEffects = new EffectList();
 
     public override void Setup(Character character)
     {

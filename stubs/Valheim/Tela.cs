@@ -128,8 +128,6 @@ public partial class Hud : MonoBehaviour
 
     public static bool InRadial() => m_instance != null && m_instance.m_radialMenu != null && m_instance.m_radialMenu.gameObject.activeSelf;
 
-    public static bool IsUserHidden() => false;
-
     public void StaminaBarEmptyFlash() { }
     public void EitrBarEmptyFlash() { }
 }
@@ -264,8 +262,6 @@ public partial class InventoryGrid : MonoBehaviour
         }
     }
 
-    public Element GetElement(int x, int y, int width) => m_elements.Find(e => e.m_pos.x == x && e.m_pos.y == y);
-
     public void OnLeftClick(Element element)
     {
         ItemDrop.ItemData item = m_inventory?.GetItemAt(element.m_pos.x, element.m_pos.y);
@@ -297,7 +293,6 @@ public partial class InventoryGui : MonoBehaviour
     public int m_dragAmount = 1;
     public GameObject m_dragGo;
     public bool m_visible;
-    public float m_hiddenFrames;
 
     public void Awake()
     {
@@ -503,7 +498,6 @@ public partial class UnifiedPopup : MonoBehaviour
         m_popupUIParent.gameObject.SetActive(false);
     }
 
-    public static bool IsAvailable() => m_instance != null;
     public static bool IsVisible() => m_instance != null && m_instance.m_popupStack.Count > 0;
 
     public static void Push(PopupBase popup)
@@ -580,7 +574,6 @@ public partial class Console : Terminal
 {
     public static Console m_instance;
     public static Console instance => m_instance;
-    public bool m_consoleEnabled = true;
 
     public void Awake()
     {
@@ -588,9 +581,4 @@ public partial class Console : Terminal
     }
 
     public static bool IsVisible() => m_instance != null && m_instance.m_visivel;
-
-    public void SetVisible(bool visible)
-    {
-        m_visivel = visible;
-    }
 }
