@@ -303,7 +303,10 @@ public static partial class Mundo
         escudo.m_itemData.m_shared.m_skillType = Skills.SkillType.Blocking;
         escudo.m_itemData.m_shared.m_maxQuality = 3;
 
-        Faisca("fx_eikthyr_stomp");
+        // The game's effects that the mod plays or copies (particles and sounds alike: nothing is drawn or heard).
+        foreach (string efeito in new[] { "fx_eikthyr_stomp", "fx_GP_Activation", "fx_redlightning_burst", "fx_fireball_staff_explosion",
+            "sfx_lox_shout", "sfx_stafforbofahri_cast", "sfx_ghost_alert", "sfx_Potion_health_Start", "sfx_Potion_stamina_Start", "sfx_metal_shield_blocked" })
+            Faisca(efeito);
         GameObject fogo = Projetil("staff_fireball_projectile", 1f, 2.5f, Faisca("vfx_fireball_hit"));
         GameObject gelo = Projetil("staff_iceshard_projectile", 0f, 0f, Faisca("fx_iceshard_hit"));
         GameObject raio = Projetil("staff_lightning_projectile", 0f, 0f, Faisca("fx_lightningstaffprojectile_hit"));
