@@ -121,8 +121,13 @@ public static partial class Mundo
     private static ItemDrop Arma(string prefab, string nome, ItemType tipo, Skills.SkillType pericia, HitData.DamageTypes dano, HitData.DamageTypes porNivel, float bloqueio, Attack ataque)
     {
         ItemDrop drop = Item(prefab, nome, tipo, 1, 2f);
-        // The model's point that the hand holds.
-        new GameObject("attach").transform.SetParent(drop.transform, false);
+        // The model's point that the hand holds, with the blade or limbs under it.
+        var attach = new GameObject("attach");
+        attach.transform.SetParent(drop.transform, false);
+        var modelo = new GameObject("default");
+        modelo.transform.SetParent(attach.transform, false);
+        modelo.AddComponent<MeshFilter>();
+        modelo.AddComponent<MeshRenderer>();
         ItemDrop.ItemData.SharedData dados = drop.m_itemData.m_shared;
         dados.m_skillType = pericia;
         dados.m_damages = dano;
@@ -285,6 +290,8 @@ public static partial class Mundo
         Arma("SwordIron", "Iron sword", ItemType.OneHandedWeapon, Skills.SkillType.Swords, Dano(corte: 55f), Dano(corte: 6f), 16f, Golpe(15f));
         Arma("SwordSilver", "Silver sword", ItemType.OneHandedWeapon, Skills.SkillType.Swords, Dano(corte: 75f, espirito: 10f), Dano(corte: 6f), 22f, Golpe(16f));
         Arma("SwordBlackmetal", "Blackmetal sword", ItemType.OneHandedWeapon, Skills.SkillType.Swords, Dano(corte: 95f), Dano(corte: 6f), 28f, Golpe(18f));
+        Arma("SwordGold", "Golden sword", ItemType.OneHandedWeapon, Skills.SkillType.Swords, Dano(corte: 95f), Dano(corte: 6f), 28f, Golpe(18f));
+        Arma("BowGold", "Golden bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 42f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         Arma("Bow", "Crude bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 22f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         Arma("BowFineWood", "Finewood bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 32f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         Arma("BowHuntsman", "Huntsman bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 42f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
