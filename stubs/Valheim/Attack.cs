@@ -1,6 +1,7 @@
 // Stand-in for the game's Attack: one swing or shot of a weapon. Start checks and spends stamina,
-// eitr and ammo, then strikes at once: a melee attack hits the characters in its arc and range,
-// a projectile attack fires its burst of Projectiles along the attacker's look direction.
+// eitr and ammo, then strikes at once: a melee attack hits the characters (and the trees, rocks
+// and other destructibles) in its arc and range, a projectile attack fires its burst of
+// Projectiles along the attacker's look direction.
 using System;
 using UnityEngine;
 
@@ -177,6 +178,20 @@ public partial class Attack
             hit.m_point = alvo.GetCenterPoint();
             hit.m_dir = para.sqrMagnitude > 0.0001f ? para.normalized : frente;
             alvo.Damage(hit);
+            acertos++;
+        }
+        // Trees, logs, rocks and other destructibles in the arc take the hit too.
+        foreach (MonoBehaviour peca in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+        {
+            if (peca is not IDestructible destrutivel) continue;
+            Vector3 para = peca.transform.position - origem;
+            para.y = 0f;
+            if (para.magnitude > m_attackRange + 0.5f) continue;
+            if (para.sqrMagnitude > 0.0001f && Vector3.Angle(frente, para) > m_attackAngle * 0.5f) continue;
+            HitData hit = modelo.Clone();
+            hit.m_point = peca.transform.position + Vector3.up;
+            hit.m_dir = para.sqrMagnitude > 0.0001f ? para.normalized : frente;
+            destrutivel.Damage(hit);
             acertos++;
         }
         if (acertos > 0) m_character.RaiseSkill(m_weapon.m_shared.m_skillType, m_raiseSkillAmount);

@@ -362,8 +362,14 @@ public partial class Pickable : MonoBehaviour
     }
 }
 
+// What a weapon's swing hits besides characters.
+public interface IDestructible
+{
+    void Damage(HitData hit);
+}
+
 // Trees, logs, rocks and other destructibles: their health goes down with the hit.
-public partial class TreeBase : MonoBehaviour
+public partial class TreeBase : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
 
@@ -374,7 +380,7 @@ public partial class TreeBase : MonoBehaviour
     }
 }
 
-public partial class TreeLog : MonoBehaviour
+public partial class TreeLog : MonoBehaviour, IDestructible
 {
     public float m_health = 60f;
 
@@ -385,7 +391,7 @@ public partial class TreeLog : MonoBehaviour
     }
 }
 
-public partial class MineRock : MonoBehaviour
+public partial class MineRock : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
 
@@ -396,7 +402,7 @@ public partial class MineRock : MonoBehaviour
     }
 }
 
-public partial class MineRock5 : MonoBehaviour
+public partial class MineRock5 : MonoBehaviour, IDestructible
 {
     public float m_health = 100f;
 
@@ -407,7 +413,7 @@ public partial class MineRock5 : MonoBehaviour
     }
 }
 
-public partial class Destructible : MonoBehaviour
+public partial class Destructible : MonoBehaviour, IDestructible
 {
     public float m_health = 10f;
 

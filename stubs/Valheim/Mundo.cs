@@ -1,8 +1,8 @@
 // Stand-in only: the stand-in game's own world content and its entry points. Preparar() builds
 // the ObjectDB and ZNetScene (items with recipes, a smelter and a cooking station, creatures with
 // their drops, every boss Chefes names with its trophy, a trader, two boss altars in their
-// locations, the status effects), CriarJogador() spawns the local player and Criar() spawns any
-// prefab (a creature with its stars).
+// locations, the status effects, a tree, a rock and a berry bush), CriarJogador() spawns the
+// local player and Criar() spawns any prefab (a creature with its stars).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -58,6 +58,7 @@ public static partial class Mundo
         Itens();
         Estacoes();
         Criaturas();
+        Natureza();
         Chefes();
         Lugares();
         Jogador();
@@ -211,8 +212,8 @@ public static partial class Mundo
         return go;
     }
 
-    private static HitData.DamageTypes Dano(float corte = 0f, float perfuracao = 0f, float impacto = 0f, float fogo = 0f, float gelo = 0f, float raio = 0f, float espirito = 0f, float lenha = 0f) =>
-        new HitData.DamageTypes { m_slash = corte, m_pierce = perfuracao, m_blunt = impacto, m_fire = fogo, m_frost = gelo, m_lightning = raio, m_spirit = espirito, m_chop = lenha };
+    private static HitData.DamageTypes Dano(float corte = 0f, float perfuracao = 0f, float impacto = 0f, float fogo = 0f, float gelo = 0f, float raio = 0f, float espirito = 0f, float lenha = 0f, float picareta = 0f) =>
+        new HitData.DamageTypes { m_slash = corte, m_pierce = perfuracao, m_blunt = impacto, m_fire = fogo, m_frost = gelo, m_lightning = raio, m_spirit = espirito, m_chop = lenha, m_pickaxe = picareta };
 
     private static void Comida(ItemDrop drop, float vida, float vigor, float eitr, float duracao, float cura)
     {
@@ -284,6 +285,7 @@ public static partial class Mundo
         // Weapons and ammo.
         GameObject flecha = Projetil("bow_projectile", 5f, 0f, null);
         Arma("AxeFlint", "Flint axe", ItemType.OneHandedWeapon, Skills.SkillType.Axes, Dano(corte: 20f, lenha: 25f), Dano(corte: 4f, lenha: 5f), 6f, Golpe(12f));
+        Arma("PickaxeAntler", "Antler pickaxe", ItemType.TwoHandedWeapon, Skills.SkillType.Pickaxes, Dano(perfuracao: 5f, picareta: 20f), Dano(picareta: 5f), 0f, Golpe(12f));
         Arma("KnifeFlint", "Flint knife", ItemType.OneHandedWeapon, Skills.SkillType.Knives, Dano(perfuracao: 10f), Dano(perfuracao: 3f), 4f, Golpe(8f, 1.5f));
         Arma("Club", "Club", ItemType.OneHandedWeapon, Skills.SkillType.Clubs, Dano(impacto: 12f), Dano(impacto: 3f), 6f, Golpe(10f));
         Arma("SwordBronze", "Bronze sword", ItemType.OneHandedWeapon, Skills.SkillType.Swords, Dano(corte: 35f), Dano(corte: 6f), 10f, Golpe(15f));
@@ -295,6 +297,12 @@ public static partial class Mundo
         Arma("Bow", "Crude bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 22f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         Arma("BowFineWood", "Finewood bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 32f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
         Arma("BowHuntsman", "Huntsman bow", ItemType.Bow, Skills.SkillType.Bows, Dano(perfuracao: 42f), Dano(perfuracao: 4f), 0f, Arco()).m_itemData.m_shared.m_ammoType = "$ammo_arrows";
+        Attack besta = Arco();
+        besta.m_bowDraw = false;
+        besta.m_drawStaminaDrain = 0f;
+        besta.m_requiresReload = true;
+        besta.m_reloadTime = 3.5f;
+        Arma("CrossbowArbalest", "Arbalest", ItemType.Bow, Skills.SkillType.Crossbows, Dano(perfuracao: 110f), Dano(perfuracao: 4f), 0f, besta).m_itemData.m_shared.m_ammoType = "$ammo_bolts";
         foreach (var (prefab, nome, dano) in new[] { ("ArrowWood", "Wood arrow", 22f), ("ArrowFlint", "Flint arrow", 27f), ("ArrowIron", "Iron arrow", 42f) })
         {
             ItemDrop seta = Item(prefab, nome, ItemType.Ammo, 100, 0.1f);
@@ -365,17 +373,12 @@ public static partial class Mundo
     }
 
     // ---- Creatures ----
+    // A creature is a piece of the scene (see Peca) with a name, health, a body, AI and loot.
     private static GameObject Criatura<T>(string prefab, string nome, float vida, Character.Faction faccao, params (string item, int min, int max, float chance)[] drops)
         where T : Character
     {
-        var go = new GameObject(prefab);
-        go.transform.SetParent(m_raiz.transform, false);
-        go.AddComponent<ZNetView>();
-        CapsuleCollider corpo = go.AddComponent<CapsuleCollider>();
-        corpo.center = new Vector3(0f, 1f, 0f);
-        corpo.radius = 0.5f;
-        corpo.height = 2f;
-        T criatura = go.AddComponent<T>();
+        GameObject go = Peca<T>(prefab);
+        T criatura = go.GetComponent<T>();
         string token = "enemy_" + prefab.ToLowerInvariant();
         Palavras[token] = nome;
         criatura.m_name = "$" + token;
@@ -391,7 +394,6 @@ public static partial class Mundo
         CharacterDrop loot = go.AddComponent<CharacterDrop>();
         foreach (var (item, min, max, chance) in drops)
             loot.m_drops.Add(new CharacterDrop.Drop { m_prefab = ObjectDB.instance.GetItemPrefab(item), m_amountMin = min, m_amountMax = max, m_chance = chance });
-        ZNetScene.instance.m_prefabs.Add(go);
         return go;
     }
 
@@ -411,6 +413,34 @@ public static partial class Mundo
         ossos.m_damageModifiers.m_poison = HitData.DamageModifier.Immune;
         Criatura<Humanoid>("Troll", "Troll", 600f, Character.Faction.ForestMonsters,
             ("Coins", 20, 40, 0.5f), ("LeatherScraps", 5, 5, 1f));
+        GameObject draco = Criatura<Character>("Hatchling", "Drake", 100f, Character.Faction.MountainMonsters);
+        Character dragao = draco.GetComponent<Character>();
+        dragao.m_damageModifiers.m_fire = HitData.DamageModifier.Weak;
+        dragao.m_damageModifiers.m_frost = HitData.DamageModifier.Immune;
+    }
+
+    // ---- A tree, a copper rock and a raspberry bush, as pieces of the scene ----
+    private static GameObject Peca<T>(string prefab) where T : Component
+    {
+        var go = new GameObject(prefab);
+        go.transform.SetParent(m_raiz.transform, false);
+        go.AddComponent<ZNetView>();
+        CapsuleCollider corpo = go.AddComponent<CapsuleCollider>();
+        corpo.center = new Vector3(0f, 1f, 0f);
+        corpo.radius = 0.5f;
+        corpo.height = 2f;
+        go.AddComponent<T>();
+        ZNetScene.instance.m_prefabs.Add(go);
+        return go;
+    }
+
+    private static void Natureza()
+    {
+        Peca<TreeBase>("Beech1");
+        Peca<MineRock5>("rock4_copper");
+        Pickable arbusto = Peca<Pickable>("RaspberryBush").GetComponent<Pickable>();
+        arbusto.m_itemPrefab = ObjectDB.instance.GetItemPrefab("Raspberry");
+        arbusto.m_amount = 1;
     }
 
     private static void Chefes()
