@@ -24,6 +24,7 @@ namespace Talentos
         /// nothing, so the offering button is made at most once too.
         /// </summary>
         static GameObject botaoArvore;
+        static GameObject botaoOferenda;
 
         // Painel do lote (contagem, total e o botão de oferecer): só aparece em modo de lote.
         static RectTransform lote;
@@ -37,6 +38,9 @@ namespace Talentos
             {
                 return;
             }
+            // Com outro idioma a barra se desmonta e o próximo quadro a monta com os textos novos.
+            Idioma.Mudou -= Desmontar;
+            Idioma.Mudou += Desmontar;
 
             float x = Plugin.BarraX.Value;
             float y = Plugin.BarraY.Value + 8f; // 8 de folga abaixo do painel
@@ -44,10 +48,10 @@ namespace Talentos
                 Janela.Alternar);
             // With the default side of 56, a tree button at x = 0 puts the offering button at x =
             // 66 and the batch panel at x = 132.
-            GameObject oferenda = Criar(__instance.m_player, "TalentosEvlalin_Oferenda", Icone.Essencia,
+            botaoOferenda = Criar(__instance.m_player, "TalentosEvlalin_Oferenda", Icone.Essencia,
                 x + Tamanho + Vao, y, Oferenda.AoClicar);
             // Um rótulo abaixo do ícone, para deixar claro o que o botão abre.
-            Legenda(oferenda.transform, Idioma.T("oferenda.botao"));
+            Legenda(botaoOferenda.transform, Idioma.T("oferenda.botao"));
 
             // Retangulo ancora no topo; o painel passa para o mesmo canto de baixo dos botões.
             lote = Kit.Retangulo("TalentosEvlalin_Lote", __instance.m_player, x + 2f * (Tamanho + Vao), y, 300f, Tamanho);
@@ -67,7 +71,8 @@ namespace Talentos
         internal static void Atualizar(InventoryGui __instance)
         {
             Player player = Player.m_localPlayer;
-            // Before Criar has built the bar there is nothing to refresh.
+            if (lote == null) Criar(__instance);
+            // Until Criar has built the bar there is nothing to refresh.
             if (lote == null || player == null)
             {
                 return;
@@ -95,6 +100,16 @@ namespace Talentos
                 if (marca == null) marca = elemento.m_go.AddComponent<MarcaDaOferenda>();
                 marca.Mostrar(inventario.GetItemAt(elemento.m_pos.x, elemento.m_pos.y));
             }
+        }
+
+        private static void Desmontar()
+        {
+            if (botaoArvore == null) return;
+            Object.Destroy(botaoArvore);
+            Object.Destroy(botaoOferenda);
+            Object.Destroy(lote.gameObject);
+            botaoArvore = null;
+            lote = null;
         }
 
         private static GameObject Criar(RectTransform painelJogador, string nome,

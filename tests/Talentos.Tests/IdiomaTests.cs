@@ -8,8 +8,7 @@ public class IdiomaTests
     // Um texto mostrado que é só uma chave dos arquivos de idioma ("oferenda.botao").
     private static readonly Regex Chave = new("\"[a-z0-9_]+(\\.[a-z0-9_]+)+\"");
 
-    // O inventário abre antes da troca de idioma: a barra dele é montada na primeira vez que ele
-    // abre e fica com os textos do idioma de então.
+    // A janela abre pelo botão da barra do inventário.
     private static void AbrirInventario()
     {
         Jogo.NovoJogador();
@@ -27,6 +26,7 @@ public class IdiomaTests
             Plugin.IdiomaDoMod.Value = "pt-BR";
             string tela = JanelaAberta();
             Assert.Contains("ÁRVORE DA ESSÊNCIA", tela);
+            Assert.Contains("\"Oferenda\"", tela);
             Assert.DoesNotMatch(Chave, tela);
             Assert.DoesNotContain("sem tradução", tela);
             Assert.DoesNotContain("chave", tela);
@@ -35,6 +35,7 @@ public class IdiomaTests
             tela = Jogo.Rodar("screen");
             Assert.True(Janela.Aberta);
             Assert.Contains("ESSENCE TREE", tela);
+            Assert.Contains("\"Offering\"", tela);
             Assert.DoesNotContain("ÁRVORE", tela);
             Assert.DoesNotMatch(Chave, tela);
         }
