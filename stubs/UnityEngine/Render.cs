@@ -432,35 +432,30 @@ namespace UnityEngine
             Color c = Color.white;
             if (m_cores.Length > 0)
             {
-                c = m_cores[0].color;
-                if (time >= m_cores[^1].time) c = m_cores[^1].color;
-                else
-                    for (int i = 0; i < m_cores.Length - 1; i++)
-                        if (time >= m_cores[i].time && time <= m_cores[i + 1].time)
-                        {
-                            float d = m_cores[i + 1].time - m_cores[i].time;
-                            float t = d > 0f ? (time - m_cores[i].time) / d : 0f;
-                            c = mode == GradientMode.Fixed ? m_cores[i + 1].color : Color.Lerp(m_cores[i].color, m_cores[i + 1].color, t);
-                            break;
-                        }
+                var (i, t) = Trecho(m_cores.Length, k => m_cores[k].time, time);
+                c = Color.Lerp(m_cores[i].color, m_cores[Math.Min(i + 1, m_cores.Length - 1)].color, t);
             }
-            float a = 1f;
             if (m_alfas.Length > 0)
             {
-                a = m_alfas[0].alpha;
-                if (time >= m_alfas[^1].time) a = m_alfas[^1].alpha;
-                else
-                    for (int i = 0; i < m_alfas.Length - 1; i++)
-                        if (time >= m_alfas[i].time && time <= m_alfas[i + 1].time)
-                        {
-                            float d = m_alfas[i + 1].time - m_alfas[i].time;
-                            float t = d > 0f ? (time - m_alfas[i].time) / d : 0f;
-                            a = mode == GradientMode.Fixed ? m_alfas[i + 1].alpha : Mathf.Lerp(m_alfas[i].alpha, m_alfas[i + 1].alpha, t);
-                            break;
-                        }
+                var (i, t) = Trecho(m_alfas.Length, k => m_alfas[k].time, time);
+                c.a = Mathf.Lerp(m_alfas[i].alpha, m_alfas[Math.Min(i + 1, m_alfas.Length - 1)].alpha, t);
             }
-            c.a = a;
+            else c.a = 1f;
             return c;
+        }
+
+        // The key i where time lies between key i and i + 1, and how far along (Fixed jumps to
+        // the later key); before the first key t is 0, after the last the last key counts alone.
+        private (int i, float t) Trecho(int quantos, Func<int, float> tempo, float time)
+        {
+            if (time >= tempo(quantos - 1)) return (quantos - 1, 0f);
+            for (int i = 0; i < quantos - 1; i++)
+                if (time >= tempo(i) && time <= tempo(i + 1))
+                {
+                    float d = tempo(i + 1) - tempo(i);
+                    return (i, mode == GradientMode.Fixed ? 1f : d > 0f ? (time - tempo(i)) / d : 0f);
+                }
+            return (0, 0f);
         }
 
         public bool Equals(Gradient other) => other is not null && m_cores.SequenceEqual(other.m_cores) && m_alfas.SequenceEqual(other.m_alfas) && mode == other.mode;
