@@ -42,8 +42,9 @@ namespace Talentos
             bool marcado = Oferenda.Marcado(item);
             int estado = item == null ? 0 : item.m_equipped ? 1 : marcado ? 2 : 3;
             // Sem mudança, nada se redesenha; o item é conferido junto do estado porque a mesma
-            // célula pode passar a mostrar outro item.
-            if (estado == this.estado && item == mostrado && (!marcado || valor.text.Length > 0)) return;
+            // célula pode passar a mostrar outro item, e o valor porque o preço muda com a configuração.
+            string texto = marcado ? "+" + Essencia.Formatar(Oferenda.ValorDe(item)) : "";
+            if (estado == this.estado && item == mostrado && valor.text == texto) return;
             this.estado = estado; mostrado = item;
             fundo.enabled = true;
             fundo.color = marcado ? new Color(0.23f, 0.17f, 0.055f, 0.9f) : new Color(0.08f, 0.27f, 0.26f, 0.55f);
@@ -52,9 +53,9 @@ namespace Talentos
             veu.enabled = item != null && item.m_equipped; veu.transform.SetAsLastSibling();
             borda.enabled = marcado; borda.transform.SetAsLastSibling();
             selo.gameObject.SetActive(marcado);
+            valor.text = texto;
             if (marcado)
             {
-                valor.text = "+" + Essencia.Formatar(Oferenda.ValorDe(item));
                 // The badge grows with the text plus 12 of padding: a preferredWidth of 30.4 gives
                 // 31 + 12 = 43.
                 float largura = Mathf.Ceil(valor.preferredWidth) + 12f;

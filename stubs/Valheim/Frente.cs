@@ -1,6 +1,7 @@
 // Stand-in for the game's keyboard, mouse and screen: a text front end that reads one command a
-// line (keys, the console, the inventory, clicks on what the screen shows, creatures, attacks,
-// hits, items) and prints a short answer for each; every command runs at least one frame.
+// line (keys, the mouse, the console, the inventory, clicks on what the screen shows, creatures,
+// attacks, hits, items; the configuration manager's window and the game's language menu) and
+// prints a short answer for each; every command runs at least one frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,6 +9,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using BepInEx;
+using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using Jotunn.Managers;
 using TMPro;
 using UnityEngine;
@@ -53,6 +57,35 @@ public static partial class Frente
                     saida.WriteLine($"held {tecla} for {s}s");
                     break;
                 }
+            case "press":
+            case "release":
+                {
+                    KeyCode tecla = Codigo(args.ElementAtOrDefault(0));
+                    Input.Segurar(tecla, comando == "press");
+                    Motor.Quadro();
+                    saida.WriteLine($"{tecla} {(comando == "press" ? "down" : "up")}");
+                    break;
+                }
+            case "mouse":
+                {
+                    float x = Numero(args.ElementAtOrDefault(0), Screen.width / 2f), y = Numero(args.ElementAtOrDefault(1), Screen.height / 2f);
+                    Input.mousePosition = new Vector3(x, y, 0f);
+                    Motor.Quadro();
+                    saida.WriteLine($"mouse at {x} {y}");
+                    break;
+                }
+            case "scroll":
+                {
+                    // One notch at a time, a tenth of a second apart.
+                    int notches = (int)Numero(args.ElementAtOrDefault(0), 1f);
+                    for (int i = 0; i < Math.Abs(notches); i++)
+                    {
+                        Input.mouseScrollDelta = new Vector2(0f, Math.Sign(notches));
+                        Motor.Rodar(0.1f);
+                    }
+                    saida.WriteLine($"scrolled {notches}");
+                    break;
+                }
             case "wait":
                 {
                     float s = Numero(args.ElementAtOrDefault(0), 1f);
@@ -61,6 +94,13 @@ public static partial class Frente
                     break;
                 }
             case "console": Consola(resto, saida); break;
+            case "set": Definir(resto, saida); break;
+            case "language":
+                if (resto.Length == 0) throw new ArgumentException("usage: language <name>");
+                Localization.instance.SetLanguage(resto);
+                Motor.Quadro();
+                saida.WriteLine("language " + Localization.instance.GetSelectedLanguage());
+                break;
             case "inventory":
                 InventoryGui.instance.Show(null);
                 Motor.Quadro();
@@ -171,6 +211,28 @@ public static partial class Frente
             foreach (string l in console.m_chatBuffer.Skip(antes)) saida.WriteLine("[console] " + l);
         Motor.Quadro();
     }
+
+    // ---- The configuration manager's window ----
+
+    // "[Section] Key = value": the plug-in's entry takes the value from its text form; the file
+    // is saved and SettingChanged raised. Nothing changes when the entry or the value is wrong.
+    private static void Definir(string texto, TextWriter saida)
+    {
+        Match partes = Regex.Match(texto, @"^\[([^\]]+)\]\s*([^=]+?)\s*=\s*(.*)$");
+        if (!partes.Success) throw new ArgumentException("usage: set [<Section>] <Key> = <value>");
+        ConfigFile config = Chainloader.ManagerObject.GetComponent<BaseUnityPlugin>().Config;
+        var definicao = new ConfigDefinition(partes.Groups[1].Value.Trim(), partes.Groups[2].Value);
+        if (!config.Keys.Contains(definicao)) throw new ArgumentException($"no setting {Nome(definicao)}");
+        ConfigEntryBase entrada = config[definicao];
+        object valor;
+        try { valor = TomlTypeConverter.ConvertToValue(partes.Groups[3].Value.Trim(), entrada.SettingType); }
+        catch (Exception e) { throw new ArgumentException($"'{partes.Groups[3].Value.Trim()}' is no {entrada.SettingType.Name} for {Nome(definicao)}: {e.Message}"); }
+        entrada.BoxedValue = valor;
+        Motor.Quadro();
+        saida.WriteLine($"{Nome(definicao)} = {entrada.GetSerializedValue()}");
+    }
+
+    private static string Nome(ConfigDefinition definicao) => $"[{definicao.Section}] {definicao.Key}";
 
     // ---- Screen ----
 

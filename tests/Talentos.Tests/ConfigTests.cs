@@ -56,23 +56,23 @@ public class ConfigTests
     }
 
     [Fact]
-    public void UmPersonagemSalvoAntesDa0925RecebeADiferencaDosPrecosUmaVezSo()
+    public void UmPersonagemSalvoAntesDa0925RecebeADiferencaUmaVezSoEGanhaOsIdsNovos()
     {
-        Player p = Jogo.NovoJogador();
-        Essencia.Adicionar(p, 15000);
-        Poderes.ComprarNivel(p, Poder.Berserker); // nível 2: 5.000 (antes 30.000)
-        Poderes.ComprarNivel(p, Poder.Berserker); // nível 3: 10.000 (antes 60.000)
-        p.m_customData.Remove("evlalin.talentos.reembolso.0925");
+        Jogo.Iniciar();
+        // Como example/Program.cs com o arquivo do personagem: entra por ele e o jogo salva ao sair.
         string perfil = Path.Combine(Jogo.Pasta, "reembolso.perfil");
+        File.WriteAllLines(perfil, new[] { "evlalin.talentos.poder.berserker=3", "evlalin.talentos.nivel.passo_etereo=2", "evlalin.talentos.essencia=0" });
         try
         {
             for (int vez = 0; vez < 2; vez++)
             {
-                Mundo.SalvarJogador(perfil);
                 UnityEngine.Object.Destroy(Player.m_localPlayer.gameObject);
                 UnityEngine.Motor.Quadro();
                 Player entrou = Mundo.CriarJogador(perfil);
-                Assert.Equal(25000 + 50000, Essencia.Saldo(entrou));
+                Assert.Equal(25000 + 50000, Essencia.Saldo(entrou)); // níveis 2 e 3: antes 30.000 e 60.000
+                Assert.Equal("2", entrou.m_customData["evlalin.talentos.nivel.olho_do_abismo"]);
+                Assert.False(entrou.m_customData.ContainsKey("evlalin.talentos.nivel.passo_etereo"));
+                Game.instance.OnApplicationQuit();
             }
         }
         finally

@@ -23,7 +23,7 @@ public class IdiomaTests
         AbrirInventario();
         try
         {
-            Plugin.IdiomaDoMod.Value = "pt-BR";
+            Jogo.Rodar("set [Interface] Idioma = pt-BR");
             string tela = JanelaAberta();
             Assert.Contains("ÁRVORE DA ESSÊNCIA", tela);
             Assert.Contains("\"Oferenda\"", tela);
@@ -31,8 +31,7 @@ public class IdiomaTests
             Assert.DoesNotContain("sem tradução", tela);
             Assert.DoesNotContain("chave", tela);
 
-            Plugin.IdiomaDoMod.Value = "en";
-            tela = Jogo.Rodar("screen");
+            tela = Jogo.Rodar("set [Interface] Idioma = en", "screen");
             Assert.True(Janela.Aberta);
             Assert.Contains("ESSENCE TREE", tela);
             Assert.Contains("\"Offering\"", tela);
@@ -57,8 +56,7 @@ public class IdiomaTests
         try
         {
             Plugin.IdiomaDoMod.Value = doMod;
-            Localization.instance.SetLanguage(doJogo);
-            Assert.Contains(titulo, JanelaAberta());
+            Assert.Contains(titulo, Jogo.Rodar("click TalentosEvlalin_Botao", "language " + doJogo, "screen"));
         }
         finally
         {

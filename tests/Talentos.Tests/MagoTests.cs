@@ -28,18 +28,18 @@ public class MagoTests
         Jogo.Rodar("key U");
         Assert.Equal("fogo", EssenciaDoMago.DoItem(p.GetCurrentWeapon()).Id);
 
-        Input.Segurar(KeyCode.U, true);
-        Motor.Rodar(0.4f);
+        Jogo.Rodar("press U", "wait 0.4");
         Assert.True(RodaDosElementos.Aberta);
         // A rodinha passa ao próximo elemento que o mago tem; soltar a tecla escolhe.
-        Input.mouseScrollDelta = new Vector2(0f, -1f);
-        Motor.Quadro();
-        Input.mouseScrollDelta = Vector2.zero;
-        Input.Segurar(KeyCode.U, false);
-        Motor.Rodar(0.2f);
-
+        Jogo.Rodar("scroll -1", "release U", "wait 0.2");
         Assert.False(RodaDosElementos.Aberta);
         Assert.Equal("gelo", EssenciaDoMago.DoItem(p.GetCurrentWeapon()).Id);
+
+        // Com o mouse no centro nada muda; acima do centro fica o setor do Fogo.
+        Jogo.Rodar("press U", "wait 0.4", "mouse 960 540", "release U", "wait 0.2");
+        Assert.Equal("gelo", EssenciaDoMago.DoItem(p.GetCurrentWeapon()).Id);
+        Jogo.Rodar("press U", "wait 0.4", "mouse 960 740", "release U", "wait 0.2");
+        Assert.Equal("fogo", EssenciaDoMago.DoItem(p.GetCurrentWeapon()).Id);
     }
 
     [Fact]

@@ -49,6 +49,25 @@ public class OferendaTests
     }
 
     [Fact]
+    public void MudarAEssenciaPorMoedaNoJogoReprecificaOLoteMarcado()
+    {
+        Jogo.NovoJogador();
+        Jogo.Rodar("give Ruby 2", "inventory", $"click {BotaoDaOferenda}", "click slot 0,0");
+        try
+        {
+            string tela = Jogo.Rodar("set [Oferenda] Essência por moeda = 4", "screen");
+            Assert.Contains("\"Ruby\" \"2/30\" \"+160\"", tela);
+            Assert.Contains("1 marked · 160 Essence", tela);
+
+            tela = Jogo.Rodar("set [Oferenda] Essência por moeda = abc", "screen");
+            Assert.Contains("error:", tela);
+            Assert.Contains("1 marked · 160 Essence", tela);
+            Assert.Equal(4f, Plugin.EssenciaPorMoeda.Value);
+        }
+        finally { Jogo.Rodar("set [Oferenda] Essência por moeda = 2", "key Escape", "close"); }
+    }
+
+    [Fact]
     public void EscSaiDoLoteSemGastarNadaEDeixaOInventarioAberto()
     {
         Player p = Jogo.NovoJogador();
