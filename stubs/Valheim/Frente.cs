@@ -216,17 +216,18 @@ public static partial class Frente
 
     // "[Section] Key = value": the plug-in's entry takes the value from its text form; the file
     // is saved and SettingChanged raised. Nothing changes when the entry or the value is wrong.
-    private static void Definir(string texto, TextWriter saida)
+    private static void Definir(string linha, TextWriter saida)
     {
-        Match partes = Regex.Match(texto, @"^\[([^\]]+)\]\s*([^=]+?)\s*=\s*(.*)$");
+        Match partes = Regex.Match(linha, @"^\[([^\]]+)\]\s*([^=]+?)\s*=\s*(.*)$");
         if (!partes.Success) throw new ArgumentException("usage: set [<Section>] <Key> = <value>");
         ConfigFile config = Chainloader.ManagerObject.GetComponent<BaseUnityPlugin>().Config;
         var definicao = new ConfigDefinition(partes.Groups[1].Value.Trim(), partes.Groups[2].Value);
         if (!config.Keys.Contains(definicao)) throw new ArgumentException($"no setting {Nome(definicao)}");
         ConfigEntryBase entrada = config[definicao];
+        string texto = partes.Groups[3].Value.Trim();
         object valor;
-        try { valor = TomlTypeConverter.ConvertToValue(partes.Groups[3].Value.Trim(), entrada.SettingType); }
-        catch (Exception e) { throw new ArgumentException($"'{partes.Groups[3].Value.Trim()}' is no {entrada.SettingType.Name} for {Nome(definicao)}: {e.Message}"); }
+        try { valor = TomlTypeConverter.ConvertToValue(texto, entrada.SettingType); }
+        catch (Exception e) { throw new ArgumentException($"'{texto}' is no {entrada.SettingType.Name} for {Nome(definicao)}: {e.Message}"); }
         entrada.BoxedValue = valor;
         Motor.Quadro();
         saida.WriteLine($"{Nome(definicao)} = {entrada.GetSerializedValue()}");

@@ -300,21 +300,23 @@ public partial class InventoryGui : MonoBehaviour
         if (m_inventoryRoot != null) return;
         m_inventoryRoot = TelaKit.Painel("root", transform);
         m_player = TelaKit.Painel("Player", m_inventoryRoot);
-        var grade = new GameObject("PlayerGrid", typeof(RectTransform));
-        grade.transform.SetParent(m_player, false);
-        m_playerGrid = grade.AddComponent<InventoryGrid>();
-        m_playerGrid.m_gridRoot = (RectTransform)grade.transform;
-        m_playerGrid.m_onSelected = OnSelectedItem;
-        m_playerGrid.m_onRightClick = OnRightClickItem;
+        m_playerGrid = Grade("PlayerGrid", m_player);
         m_container = TelaKit.Painel("Container", m_inventoryRoot);
-        var gradeDoBau = new GameObject("ContainerGrid", typeof(RectTransform));
-        gradeDoBau.transform.SetParent(m_container, false);
-        m_containerGrid = gradeDoBau.AddComponent<InventoryGrid>();
-        m_containerGrid.m_gridRoot = (RectTransform)gradeDoBau.transform;
-        m_containerGrid.m_onSelected = OnSelectedItem;
-        m_containerGrid.m_onRightClick = OnRightClickItem;
+        m_containerGrid = Grade("ContainerGrid", m_container);
         m_container.gameObject.SetActive(false);
         m_inventoryRoot.gameObject.SetActive(false);
+    }
+
+    // The player's grid and a chest's: a click selects, a right click uses.
+    private InventoryGrid Grade(string nome, RectTransform painel)
+    {
+        var go = new GameObject(nome, typeof(RectTransform));
+        go.transform.SetParent(painel, false);
+        InventoryGrid grade = go.AddComponent<InventoryGrid>();
+        grade.m_gridRoot = (RectTransform)go.transform;
+        grade.m_onSelected = OnSelectedItem;
+        grade.m_onRightClick = OnRightClickItem;
+        return grade;
     }
 
     public static bool IsVisible() => m_instance != null && m_instance.m_visible;
