@@ -193,10 +193,10 @@ namespace Talentos
                     for (int x = 0; x < tam; x++)
                     {
                         float dx = (x + 0.5f) / tam - 0.5f;
-                        // y is flipped, and the centre of the glow sits above the middle (about
-                        // 0.8 from the bottom). The x term is weighted 4 and the y term 2.2, so
+                        // Row 0 is the bottom, and the centre of the glow sits above the middle (about
+                        // 0.7 from the bottom). The x term is weighted 4 and the y term 2.2, so
                         // the glow is an ellipse that is wider than it is tall.
-                        float dy = 1f - (y + 0.5f) / tam - 0.7f;
+                        float dy = (y + 0.5f) / tam - 0.7f;
                         float distancia = Mathf.Sqrt(dx * dx * 4f + dy * dy * 2.2f);
                         // From 0 to 0.65 the colour blends centre into middle, then from 0.65 to
                         // 1.0 it blends middle into edge. Beyond 1.0 it is clamped to the edge

@@ -170,7 +170,7 @@ namespace Talentos
                     {
                         float nx = (x + 0.5f) / tam - 0.5f;
                         // Foco um pouco acima do centro.
-                        float ny = 1f - (y + 0.5f) / tam - 0.7f;
+                        float ny = (y + 0.5f) / tam - 0.7f;
                         // Elliptical distance, tighter across than down. From d = 1 outward every
                         // pixel is the edge color.
                         float d = Mathf.Sqrt(nx * nx * 4f + ny * ny * 2.2f);

@@ -88,7 +88,7 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
         }
         else if (s.Restante < 0.6f)
         {
-            float recua = Anim.EntradaSuave((0.55f - s.Restante) / 0.6f);
+            float recua = Anim.EntradaSuave((0.55f - s.Restante) / 0.55f);
             topo = Mathf.Lerp(0f, 34f, recua);
             // On the way out the glow start climbs back to 34, so the beam empties from the ground
             // up.

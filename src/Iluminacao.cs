@@ -62,6 +62,12 @@ namespace Talentos
             // equipping, but pays this value.
             long valor = Valor.DoItem(item, quantidade);
             string nome = Localization.instance.Localize(item.m_shared.m_name);
+            // Como no lote, um item de missão não é oferecido.
+            if (item.m_shared.m_questItem)
+            {
+                player.Message(MessageHud.MessageType.Center, Idioma.T("oferenda.nao_pode", ("item", nome)), 0, null);
+                return;
+            }
             string texto = Idioma.T("oferenda.confirmar_um", ("quantidade", quantidade), ("item", nome),
                 ("valor", Essencia.Formatar(valor)));
             UnifiedPopup.Push(new YesNoPopup(Idioma.T("oferenda.titulo"), texto, () =>

@@ -260,6 +260,11 @@ namespace Talentos
             if (player == null || raiz == null) return;
             // The balance updates before the tree and the panel, which compare it with prices.
             saldo.text = Essencia.Formatar(Essencia.Saldo(player));
+            // The counter follows a balance that changed with the window open.
+            RectTransform contador = (RectTransform)saldo.transform.parent;
+            float larguraContador = Mathf.Max(120f, 64f + saldo.preferredWidth);
+            contador.sizeDelta = new Vector2(larguraContador, 44f);
+            contador.anchoredPosition = new Vector2(cabecalho.sizeDelta.x - larguraContador, 0f);
             if (vista == Vista.Classe) AtualizarClasse(player, plano); else AtualizarArma(player, plano);
             MostrarPainel();
         }

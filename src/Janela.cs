@@ -337,6 +337,11 @@ namespace Talentos
             if (player == null || raiz == null) return;
 
             saldo.text = Essencia.Formatar(Essencia.Saldo(player));
+            // The pill follows a balance that changed with the window open.
+            RectTransform pil = (RectTransform)saldo.transform.parent;
+            float largura = Mathf.Max(120f, 64f + saldo.preferredWidth);
+            pil.sizeDelta = new Vector2(largura, 44f);
+            pil.anchoredPosition = new Vector2(cabecalho.sizeDelta.x - largura, 0f);
             if (vista == Vista.Classe) AtualizarClasse(player, plano);
             else AtualizarArma(player, plano);
             MostrarPainel();

@@ -68,10 +68,10 @@ namespace Talentos
         }
 
         // Recarga do Olho do Abismo por nível. Reduz 0,25 da recarga base por nível (nível 1-3):
-        //   N1 -> x1,25 ; N2 -> x1,00 ; N3 -> x0,75
+        //   N1 -> x1,00 ; N2 -> x0,75 ; N3 -> x0,50
         internal static float RecargaDoOlho(int nivel)
         {
-            // With an option of 60 s this gives 75 s at N1, 60 s at N2 and 45 s at N3. Level 0 is
+            // With an option of 120 s this gives 120 s at N1, 90 s at N2 and 60 s at N3. Level 0 is
             // clamped to 1, but Pronta already rejects it.
             return Plugin.RecargaDoOlho.Value
                    * (1.25f - 0.25f * Mathf.Clamp(nivel, 1, 3));

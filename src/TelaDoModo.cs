@@ -150,7 +150,7 @@ internal static class TelaDoModo
         claraoBorda = Copiar(nativa, "evlalin_ClaraoNaBorda");
         var clarao = new GameObject("evlalin_Clarao", typeof(RectTransform), typeof(UnityEngine.UI.Image));
         clarao.transform.SetParent(nativa.transform.parent, false);
-        clarao.transform.SetSiblingIndex(nativa.transform.GetSiblingIndex()); // abaixo da borda: as bordas mandam
+        clarao.transform.SetSiblingIndex(borda.transform.GetSiblingIndex()); // abaixo da borda: as bordas mandam
         var rect = (RectTransform)clarao.transform;
         rect.anchorMin = Vector2.zero; rect.anchorMax = Vector2.one;
         rect.offsetMin = Vector2.zero; rect.offsetMax = Vector2.zero;

@@ -83,7 +83,7 @@ public class OferendaTests
     }
 
     [Fact]
-    public void UmItemEquipadoNaoEOferecidoNemMarcado()
+    public void UmItemEquipadoOuDeMissaoNaoEOferecidoNemMarcado()
     {
         Player p = Jogo.NovoJogador();
         Jogo.Rodar("give SwordIron", "equip SwordIron", "inventory", "click slot 0,0");
@@ -98,6 +98,21 @@ public class OferendaTests
         Assert.Equal(0, Oferenda.Quantos);
         Jogo.Rodar("close");
         Assert.Equal(1, Quantos(p, "SwordIron"));
+
+        // Um item de missão também não: nem arrastado para o botão, nem marcado no lote.
+        Jogo.Rodar("give CryptKey", "inventory", "click slot 1,0");
+        ItemDrop.ItemData chave = p.GetInventory().GetItemAt(1, 0);
+        chave.m_shared.m_questItem = true;
+        try
+        {
+            saida = Jogo.Rodar($"click {BotaoDaOferenda}", "click Yes");
+            Assert.Contains("[Center]", saida);
+            Assert.Equal(1, Quantos(p, "CryptKey"));
+            Jogo.Rodar("click slot 1,0", $"click {BotaoDaOferenda}", "click slot 1,0");
+            Assert.Equal(0, Oferenda.Quantos);
+        }
+        finally { chave.m_shared.m_questItem = false; Jogo.Rodar("close"); }
+        Assert.Equal(0, Essencia.Saldo(p));
     }
 
     [Fact]
