@@ -260,10 +260,13 @@ namespace Talentos
             if (player == null || raiz == null) return;
             // The balance updates before the tree and the panel, which compare it with prices.
             saldo.text = Essencia.Formatar(Essencia.Saldo(player));
-            // The counter follows a balance that changed with the window open.
+            // Sized here, the counter follows a balance that changes with the window open.
             RectTransform contador = (RectTransform)saldo.transform.parent;
+            // Sem folga, o preferredWidth do Text passa uns pixels e corta o último dígito atrás da Essência.
             float larguraContador = Mathf.Max(120f, 64f + saldo.preferredWidth);
             contador.sizeDelta = new Vector2(larguraContador, 44f);
+            // The counter is anchored to the right edge of the header, so it grows leftward as the
+            // balance gets longer.
             contador.anchoredPosition = new Vector2(cabecalho.sizeDelta.x - larguraContador, 0f);
             if (vista == Vista.Classe) AtualizarClasse(player, plano); else AtualizarArma(player, plano);
             MostrarPainel();
@@ -294,12 +297,6 @@ namespace Talentos
             Kit.Imagem(contador, Icone.Essencia, Color.white, 12f, 7f, 30f, 30f, false);
             saldo = Kit.Texto(contador, "0", 50f, 0f, 140f, 44f, 24, Proximo, true, TextAnchor.MiddleLeft);
             saldo.text = Essencia.Formatar(Essencia.Saldo(Player.m_localPlayer));
-            // Sem folga, o preferredWidth do Text passa uns pixels e corta o último dígito atrás da Essência.
-            float larguraContador = Mathf.Max(120f, 64f + saldo.preferredWidth);
-            contador.sizeDelta = new Vector2(larguraContador, 44f);
-            // The counter is anchored to the right edge of the header, so it grows leftward as the
-            // balance gets longer.
-            contador.anchoredPosition = new Vector2(cabecalho.sizeDelta.x - larguraContador, 0f);
         }
 
         static void MontarAbas()

@@ -337,7 +337,8 @@ namespace Talentos
             if (player == null || raiz == null) return;
 
             saldo.text = Essencia.Formatar(Essencia.Saldo(player));
-            // The pill follows a balance that changed with the window open.
+            // The pill grows with the balance text (64 plus its width, at least 120) and stays
+            // right-aligned; sized here, it follows a balance that changes with the window open.
             RectTransform pil = (RectTransform)saldo.transform.parent;
             float largura = Mathf.Max(120f, 64f + saldo.preferredWidth);
             pil.sizeDelta = new Vector2(largura, 44f);
@@ -371,11 +372,6 @@ namespace Talentos
             Kit.Imagem(pil, Icone.Essencia, Color.white, 12f, 7f, 30f, 30f);
             saldo = Kit.Texto(pil, "0", 50f, 0f, 140f, 44f, 24, Proximo, true, TextAnchor.MiddleLeft);
             saldo.text = Essencia.Formatar(Essencia.Saldo(Player.m_localPlayer));
-            // The pill grows with the balance text (64 plus its width, at least 120) and stays
-            // right-aligned.
-            float largura = Mathf.Max(120f, 64f + saldo.preferredWidth);
-            pil.sizeDelta = new Vector2(largura, 44f);
-            pil.anchoredPosition = new Vector2(cabecalho.sizeDelta.x - largura, 0f);
         }
 
         private static void MontarAbas()
