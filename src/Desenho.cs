@@ -50,12 +50,12 @@ namespace Talentos
             }
             // Example: 0.1 gives 12.8 px, with the outer radius 63 and the inner 50.2. The ring is
             // never thinner than 1.5 px.
-            float meio = Mathf.Max(1.5f, fracao * 128f);
+            float espessura = Mathf.Max(1.5f, fracao * 128f);
             Texture2D textura = NovaTextura(128, 128);
             Color32[] pixels = new Color32[128 * 128];
             float centro = 64f;
             float externo = 64f - 1f;
-            float interno = externo - meio;
+            float interno = externo - espessura;
             for (int y = 0; y < 128; y++)
             {
                 for (int x = 0; x < 128; x++)
@@ -322,13 +322,12 @@ namespace Talentos
         // mipmaps suavizarem a imagem quando ela aparece reduzida.
         private static Texture2D NovaTextura(int largura, int altura, bool mipmaps = true)
         {
-            Texture2D textura = new(largura, altura, TextureFormat.RGBA32, mipmaps)
+            return new(largura, altura, TextureFormat.RGBA32, mipmaps)
             {
                 filterMode = FilterMode.Trilinear,
                 wrapMode = TextureWrapMode.Clamp,
                 name = "evlalin_interface"
             };
-            return textura;
         }
 
         private static Sprite Fechar(Texture2D textura, Color32[] pixels, Vector4 borda, bool mipmaps = true)

@@ -173,10 +173,10 @@ namespace Talentos
             }
 
             // cadeado no canto do no
-            var aroCadeado = Kit.Centro("Cadeado", pai, cx + tamanhoNo * 0.39f, cy + tamanhoNo * 0.36f, 22f, 22f);
-            cadeado = Kit.Pintar(aroCadeado, Desenho.Circulo, Desenho.Cor("#120c07"));
-            cadeadoAro = Kit.Pintar(Kit.Cheio("Aro", aroCadeado), Desenho.Anel(0.05f), Desenho.Cor("#4a3725"));
-            cadeadoIcone = Kit.Pintar(Kit.Centro("Icone", aroCadeado, 11f, 11f, 12f, 12f), IconesVetor.Pegar("cadeado", 2.2f), Desenho.Cor("#9f8a66"));
+            var rectCadeado = Kit.Centro("Cadeado", pai, cx + tamanhoNo * 0.39f, cy + tamanhoNo * 0.36f, 22f, 22f);
+            cadeado = Kit.Pintar(rectCadeado, Desenho.Circulo, Desenho.Cor("#120c07"));
+            cadeadoAro = Kit.Pintar(Kit.Cheio("Aro", rectCadeado), Desenho.Anel(0.05f), Desenho.Cor("#4a3725"));
+            cadeadoIcone = Kit.Pintar(Kit.Centro("Icone", rectCadeado, 11f, 11f, 12f, 12f), IconesVetor.Pegar("cadeado", 2.2f), Desenho.Cor("#9f8a66"));
             cadeado.gameObject.SetActive(false);
         }
 

@@ -500,13 +500,13 @@ namespace Talentos
                 RectTransform cx = Kit.Retangulo("Tecla", rodape, 0f, 3f, 100f, 22f);
                 Kit.Caixa(cx, Desenho.Cor("#160f09"), Desenho.Cor("#5d4329"), 3, 1, false);
                 Text nome = Kit.Texto(cx, p.Value, 0f, 0f, 100f, 22f, 13, Claro, true, TextAnchor.MiddleCenter);
-                float w1 = Mathf.Ceil(r.preferredWidth);
-                float w2 = Mathf.Ceil(nome.preferredWidth) + 16f;
-                r.rectTransform.sizeDelta = new Vector2(w1, 28f);
-                cx.sizeDelta = new Vector2(w2, 22f);
-                nome.rectTransform.sizeDelta = new Vector2(w2, 22f);
+                float larguraDoRotulo = Mathf.Ceil(r.preferredWidth);
+                float larguraDaTecla = Mathf.Ceil(nome.preferredWidth) + 16f;
+                r.rectTransform.sizeDelta = new Vector2(larguraDoRotulo, 28f);
+                cx.sizeDelta = new Vector2(larguraDaTecla, 22f);
+                nome.rectTransform.sizeDelta = new Vector2(larguraDaTecla, 22f);
                 rotulos.Add(r); teclas.Add(cx);
-                largura += w1 + 8f + w2;
+                largura += larguraDoRotulo + 8f + larguraDaTecla;
             }
             // 26 between pairs, 8 between a label and its key. The row is then centred in 1120.
             largura += 26f * (pedacos.Count - 1);
@@ -740,13 +740,12 @@ namespace Talentos
         private static float DesenharCorpo(Ficha ficha, RectTransform corpo, float margem,
             float larguraTexto, int tamanho)
         {
-            RectTransform corpoR = corpo;
             float a = margem;
-            Kit.Disco(corpoR, ficha.Borda, margem + 30f, a + 30f, 60f);
-            Kit.Disco(corpoR, ficha.Fundo, margem + 30f, a + 30f, 54f);
+            Kit.Disco(corpo, ficha.Borda, margem + 30f, a + 30f, 60f);
+            Kit.Disco(corpo, ficha.Fundo, margem + 30f, a + 30f, 54f);
             Sprite icone = IconesVetor.Pegar(ficha.Icone, 1.8f);
             if (icone != null)
-                Kit.Pintar(Kit.Centro("Icone", corpoR, margem + 30f, a + 30f, 30f, 30f), icone, ficha.IconeCor, false, false).preserveAspect = true;
+                Kit.Pintar(Kit.Centro("Icone", corpo, margem + 30f, a + 30f, 30f, 30f), icone, ficha.IconeCor, false, false).preserveAspect = true;
 
             float tx = margem + 74f, tw = larguraTexto - 74f;
             Text sub = Kit.Texto(corpo, ficha.Sub.ToUpperInvariant(), tx, 0f, tw, 20f, 12, SubCor);
@@ -794,7 +793,7 @@ namespace Talentos
 
             // Smaller body sizes also shrink the row labels and the gap between rows.
             int tamanhoDosRotulos = tamanho >= 14 ? 12 : 11;
-            float eixoY = tamanho >= 14 ? 10f : 7f;
+            float vaoEntreLinhas = tamanho >= 14 ? 10f : 7f;
             float fimDoConteudo = a;
             foreach (LinhaDaFicha linha in ficha.Linhas) {
                 Text rotulo = Kit.Texto(corpo, linha.Rotulo.ToUpperInvariant(),
@@ -808,7 +807,7 @@ namespace Talentos
                 // The end of the content leaves out the trailing gap, so fitting is measured
                 // against the last text's real bottom.
                 fimDoConteudo = a + altDaLinha;
-                a += altDaLinha + eixoY;
+                a += altDaLinha + vaoEntreLinhas;
             }
 
             // Barra de progresso, com o texto dela por baixo.
@@ -981,7 +980,7 @@ namespace Talentos
                     de = para;
                 }
             }
-            foreach (TrechoUI comGente in Trechos) comGente.SubirCamada();
+            foreach (TrechoUI trecho in Trechos) trecho.SubirCamada();
 
             foreach (Ramo ramo in Ramos.Todos) {
                 for (int no = 0; no < 3; no++) {
@@ -1165,7 +1164,7 @@ namespace Talentos
             ficha.Linha(Idioma.T("janela_arma.preco"), Idioma.T("janela_arma.preco_texto", ("elemento", Essencia.Formatar(Ramos.Custo(0, 1))), ("efeito1", Essencia.Formatar(Ramos.Custo(1, 1))), ("efeito2", Essencia.Formatar(Ramos.Custo(2, 1))), ("multiplicador", Catalogo.Numero(Plugin.MultiplicadorDoRamo.Value))), Claro);
 
             // At the limit, the button shows the limit and cannot be clicked.
-            ficha.B1 = nivel >= limite ? new BotaoDaFicha(Idioma.T("janela_arma.botao_limite", ("limite", limite), ("maximo", 8)), false, null)
+            ficha.B1 = nivel >= limite ? new BotaoDaFicha(Idioma.T("janela_arma.botao_limite", ("limite", limite), ("maximo", ArmasEspectrais.BiomaMaximo)), false, null)
                 : new BotaoDaFicha(Idioma.T("janela_arma.botao_potencia", ("nivel", nivel + 1), ("custo", Essencia.Formatar(custo))),
                     Essencia.Saldo(player) >= custo, () => Comprar(() => ArmasEspectrais.ComprarNivel(Player.m_localPlayer, arma), null));
             return ficha;
@@ -1555,9 +1554,9 @@ namespace Talentos
                 rotulo.raycastTarget = true;
                 Interacao interacao = rotulo.gameObject.AddComponent<Interacao>();
                 interacao.EscalaNoHover = 1f;
-                Alvo ficha = new Alvo { Tipo = TipoAlvo.Portao, Numero = alvoFil };
-                Ligar(interacao, ficha);
-                Selecionaveis.Add(new KeyValuePair<Alvo, Action<bool>>(ficha, selecionado => {
+                Alvo alvo = new Alvo { Tipo = TipoAlvo.Portao, Numero = alvoFil };
+                Ligar(interacao, alvo);
+                Selecionaveis.Add(new KeyValuePair<Alvo, Action<bool>>(alvo, selecionado => {
                     rotulo.fontStyle = selecionado ? FontStyle.Bold : FontStyle.Normal;
                 }));
                 RotulosDasDivisorias[alvoFil] = rotulo;
@@ -1752,8 +1751,8 @@ namespace Talentos
             if (NosDaClasse.TryGetValue("arma", out NoUI raizDaArma)) {
                 ArmaEspectral armaDaRaiz = ArmasEspectrais.DoPoder(Poderes.DaArvore(aba));
                 // A arma do mago pulsa enquanto ainda falta escolher o elemento.
-                bool pronta = armaDaRaiz != null && armaDaRaiz.Elementos != null && !EssenciaDoMago.PodeDisparar(player);
-                raizDaArma.Definir(VisualDaRaiz(pronta, false), -1f);
+                bool semElemento = armaDaRaiz != null && armaDaRaiz.Elementos != null && !EssenciaDoMago.PodeDisparar(player);
+                raizDaArma.Definir(VisualDaRaiz(semElemento, false), -1f);
             }
 
             // Rótulo de cada divisória: o texto troca na hora; a COR só
@@ -1853,14 +1852,14 @@ namespace Talentos
                 // Branches leave the trunk 28 below the row centre. For row 2 with the root, that
                 // is 278, so (405 - 278) / 155 × 0.4 ≈ 0.33 s after the segment start.
                 float chegadaDoGalho = Chegada(d.Centro[fil] + 28f);
-                List<Talento> pai = Catalogo.DaArvore(aba, fil);
-                for (int p = 0; p < pai.Count; p++) {
+                List<Talento> lista = Catalogo.DaArvore(aba, fil);
+                for (int p = 0; p < lista.Count; p++) {
                     // The middle talent sits on the trunk itself and has no branch. It is reached
                     // when its trunk segment finishes, at inicio + 0.4 s.
-                    if (p == 1) chegadas[pai[p].Id] = inicio + TempoTronco;
+                    if (p == 1) chegadas[lista[p].Id] = inicio + TempoTronco;
                     else if (Trocou(string.Format("g{0}{1}", fil, p))) {
                         Encher(string.Format("g{0}{1}", fil, p), chegadaDoGalho, TempoGalho);
-                        chegadas[pai[p].Id] = chegadaDoGalho + TempoGalho;
+                        chegadas[lista[p].Id] = chegadaDoGalho + TempoGalho;
                     }
                 }
             }
