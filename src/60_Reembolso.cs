@@ -35,11 +35,11 @@ namespace Talentos
 
             // Cada nível já comprado devolve o que o preço antigo tinha a mais.
             // Começa no 2: o nível 1 não tinha preço antigo.
-            void Conta(int antigo, long novo)
+            void Conta(int nivel, long novo)
             {
                 // A level whose new price exceeds the old one adds nothing, so the total never
                 // decreases.
-                diferenca += Math.Max(0, PrecoAntigo(antigo) - novo);
+                diferenca += Math.Max(0, PrecoAntigo(nivel) - novo);
             }
 
             foreach (var poder in new[] { Poder.Berserker, Poder.Vigilante, Poder.Iluminado })

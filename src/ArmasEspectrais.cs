@@ -277,7 +277,7 @@ namespace Talentos
             // read, because the loops start at 1 and Referencias[0] is null.
             var r = new float[9];
             var quadro = new StringBuilder("Régua de " + medida + " (" + arma.Id + "):");
-            for (int bioma = 1; bioma <= 8; bioma++)
+            for (int bioma = 1; bioma <= BiomaMaximo; bioma++)
             {
                 // The first reference with a positive value wins, so the order inside each biome's
                 // list is the order of preference.
@@ -300,16 +300,16 @@ namespace Talentos
                 quadro.Append(" 1=estimado " + r[1].ToString("0"));
             }
             // Cada bioma tem de valer estritamente mais que o anterior.
-            for (int bioma = 2; bioma <= 8; bioma++)
+            for (int bioma = 2; bioma <= BiomaMaximo; bioma++)
             {
                 if (r[bioma] > r[bioma - 1]) continue;
                 int depois = bioma + 1;
-                while (depois <= 8 && r[depois] <= r[bioma - 1]) depois++;
+                while (depois <= BiomaMaximo && r[depois] <= r[bioma - 1]) depois++;
                 // This spreads the values evenly up to the next biome that is higher. Example:
                 // previous 50, this 40, next 45, the one after 80 gives 50+(80-50)/3=60 here, then
                 // 70 for the next, then 80 stays. With no higher biome after it, the value is the
                 // previous one plus 25%.
-                r[bioma] = depois <= 8 ? r[bioma - 1] + (r[depois] - r[bioma - 1]) / (depois - bioma + 1)
+                r[bioma] = depois <= BiomaMaximo ? r[bioma - 1] + (r[depois] - r[bioma - 1]) / (depois - bioma + 1)
                     : r[bioma - 1] * 1.25f;
                 quadro.Append(" " + bioma + "=ajustado " + r[bioma].ToString("0"));
             }
@@ -534,7 +534,7 @@ namespace Talentos
             guardando = item;
             guardarEm = Time.time + TempoDeGuardar;
             depoisDeGuardar = depois;
-            InvocacaoDaArma.Gravar(player, 2, item);
+            InvocacaoDaArma.Gravar(player, InvocacaoDaArma.Guardar, item);
             Gesto(player);
         }
 
@@ -645,7 +645,7 @@ namespace Talentos
                 player.Message(MessageHud.MessageType.Center, Idioma.T("arma.nao_invocou"));
                 return false;
             }
-            InvocacaoDaArma.Gravar(player, 1, item);
+            InvocacaoDaArma.Gravar(player, InvocacaoDaArma.Invocar, item);
             Gesto(player);
             EssenciaDoMago.AoInvocar(item);
             return true;
@@ -790,19 +790,19 @@ namespace Talentos
                 Plugin.Log.LogWarning("Arco Espectral: não achei a flecha de madeira do jogo; o arco não vai atirar.");
                 return;
             }
-            Attack planosDoArco = flecha.m_itemData.m_shared.m_attack;
-            Attack flechaDaArma = dadosNoModelo.m_attack;
+            Attack ataqueDaFlecha = flecha.m_itemData.m_shared.m_attack;
+            Attack ataqueDoArco = dadosNoModelo.m_attack;
             // The wood arrow's values are added to the bow's own values, not swapped in for them.
-            flechaDaArma.m_projectileVel += planosDoArco.m_projectileVel;
-            flechaDaArma.m_projectileVelMin += planosDoArco.m_projectileVelMin;
-            flechaDaArma.m_projectileAccuracy += planosDoArco.m_projectileAccuracy;
-            flechaDaArma.m_projectileAccuracyMin += planosDoArco.m_projectileAccuracyMin;
-            flechaDaArma.m_attackHitNoise += planosDoArco.m_attackHitNoise;
-            if (planosDoArco.m_drawVelocityCurve != null)
-                flechaDaArma.m_drawVelocityCurve = planosDoArco.m_drawVelocityCurve;
-            GameObject flecha1 = CriarFlechaEspectral(planosDoArco.m_attackProjectile);
+            ataqueDoArco.m_projectileVel += ataqueDaFlecha.m_projectileVel;
+            ataqueDoArco.m_projectileVelMin += ataqueDaFlecha.m_projectileVelMin;
+            ataqueDoArco.m_projectileAccuracy += ataqueDaFlecha.m_projectileAccuracy;
+            ataqueDoArco.m_projectileAccuracyMin += ataqueDaFlecha.m_projectileAccuracyMin;
+            ataqueDoArco.m_attackHitNoise += ataqueDaFlecha.m_attackHitNoise;
+            if (ataqueDaFlecha.m_drawVelocityCurve != null)
+                ataqueDoArco.m_drawVelocityCurve = ataqueDaFlecha.m_drawVelocityCurve;
+            GameObject flechaEspectral = CriarFlechaEspectral(ataqueDaFlecha.m_attackProjectile);
             // When no spectral projectile could be made, the model's original projectile stays.
-            if (flecha1 != null) flechaDaArma.m_attackProjectile = flecha1;
+            if (flechaEspectral != null) ataqueDoArco.m_attackProjectile = flechaEspectral;
         }
 
         // O projétil espectral: clone do projétil da flecha do jogo, com o visual e a luz.
@@ -813,13 +813,13 @@ namespace Talentos
                 Plugin.Log.LogWarning("Arco Espectral: não achei o projétil da flecha do jogo; o arco não vai atirar.");
                 return null;
             }
-            GameObject flecha1 = Jotunn.Managers.PrefabManager.Instance.CreateClonedPrefab(
+            GameObject flechaEspectral = Jotunn.Managers.PrefabManager.Instance.CreateClonedPrefab(
                 "evlalin_FlechaEspectral", projetil);
-            VisualEspectral.Aplicar(flecha1);
-            VisualEspectral.AdicionarLuz(flecha1.transform, 1.5f, 1f);
-            Jotunn.Managers.PrefabManager.Instance.AddPrefab(flecha1);
+            VisualEspectral.Aplicar(flechaEspectral);
+            VisualEspectral.AdicionarLuz(flechaEspectral.transform, 1.5f, 1f);
+            Jotunn.Managers.PrefabManager.Instance.AddPrefab(flechaEspectral);
             Plugin.Log.LogInfo("Flecha espectral criada a partir de " + projetil.name + ".");
-            return flecha1;
+            return flechaEspectral;
         }
     }
 }

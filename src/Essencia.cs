@@ -108,17 +108,17 @@ internal static class CreditoDeInvocacao
     {
         var nview = __instance.m_nview;
         if (nview == null || !nview.IsValid() || !nview.IsOwner() || __instance.IsPlayer()) return;
-        var dono = hit.GetAttacker();
-        if (dono == null || dono.IsPlayer() || !dono.IsTamed()) return;
+        var bicho = hit.GetAttacker();
+        if (bicho == null || bicho.IsPlayer() || !bicho.IsTamed()) return;
         // The follow value is stored under s_attackers + that name. The payment code looks up the
         // same key with the player's name.
-        string votoDono = dono.m_nview != null && dono.m_nview.IsValid()
-            ? dono.m_nview.GetZDO().GetString(ZDOVars.s_follow, "")
+        string nomeDoDono = bicho.m_nview != null && bicho.m_nview.IsValid()
+            ? bicho.m_nview.GetZDO().GetString(ZDOVars.s_follow, "")
             : "";
-        if (string.IsNullOrEmpty(votoDono)) return;
+        if (string.IsNullOrEmpty(nomeDoDono)) return;
 
         var alvo = nview.GetZDO();
-        RegistrarVoto(alvo, votoDono);
+        RegistrarVoto(alvo, nomeDoDono);
     }
 
     private static void RegistrarVoto(ZDO zdo, string nome)
@@ -151,7 +151,7 @@ internal static class RecompensaPorAbate
             if (Chefes.PorNomeInterno(__instance.m_name) is { } chefe)
                 ParaQuemCausouDano(zdo,
                     () => Chefes.RPC_Derrotado(0, chefe.Id),
-                    uid => ZRoutedRpc.instance.InvokeRoutedRPC(uid, "evlalin.talentos.ChefeDerrotado", [chefe.Id]));
+                    uid => ZRoutedRpc.instance.InvokeRoutedRPC(uid, Chefes.RpcDerrotado, [chefe.Id]));
             return;
         }
 

@@ -361,10 +361,10 @@ namespace Talentos
                     Subir(prefab.name, venda * essenciaPorMoeda, $"vende por {venda} moedas");
                 }
             }
-            foreach (KeyValuePair<string, float> KG in PrecoDeCompra)
+            foreach (KeyValuePair<string, float> compra in PrecoDeCompra)
             {
-                Subir(KG.Key, KG.Value * essenciaPorMoeda, "custa " + Catalogo.Numero(KG.Value) + " moedas");
-                Teto[KG.Key] = KG.Value * essenciaPorMoeda;
+                Subir(compra.Key, compra.Value * essenciaPorMoeda, "custa " + Catalogo.Numero(compra.Value) + " moedas");
+                Teto[compra.Key] = compra.Value * essenciaPorMoeda;
             }
             DropsDasCriaturas();
             // Invocação de chefe: cada item vale a sua parte do total do chefe.
@@ -405,13 +405,13 @@ namespace Talentos
                     continue;
                 }
                 // porEstrela[0] is the base rate, scaled by health over DivisorVidaBase.
-                float emReais = porEstrela[0] * character.m_health / Plugin.DivisorVidaBase.Value;
+                float valorDaCriatura = porEstrela[0] * character.m_health / Plugin.DivisorVidaBase.Value;
                 foreach (CharacterDrop.Drop drp in linhas)
                 {
-                    // The chance is capped at 1. For example, emReais 100 with FatorDosDrops 50
+                    // The chance is capped at 1. For example, valorDaCriatura 100 with FatorDosDrops 50
                     // gives 50; with chance 0.5 and an average of 2, the drop is worth 50 / (0.5 ×
                     // 2) = 50.
-                    float valor = emReais * percentual / (Mathf.Min(1f, drp.m_chance) * Media(drp));
+                    float valor = valorDaCriatura * percentual / (Mathf.Min(1f, drp.m_chance) * Media(drp));
                     string item = drp.m_prefab.name;
                     if (valor <= 0f)
                     {
@@ -438,15 +438,15 @@ namespace Talentos
         {
             var trofeus = linhas.Where(EhTrofeu).ToList();
             var materiais = linhas.Where(d => !EhTrofeu(d)).ToList();
-            float emReais = Chefes.Trofeu(chefe);
+            float valorDoTrofeu = Chefes.Trofeu(chefe);
             foreach (CharacterDrop.Drop trofeu in trofeus)
             {
                 // For example, with Trofeu 200 and a single trophy at chance 1 and amount 1, the
                 // trophy is worth 200. With MateriaisDoChefe 25, the materials share 50.
-                Subir(trofeu.m_prefab.name, emReais / trofeus.Count / (Mathf.Min(1f, trofeu.m_chance) * Media(trofeu)),
+                Subir(trofeu.m_prefab.name, valorDoTrofeu / trofeus.Count / (Mathf.Min(1f, trofeu.m_chance) * Media(trofeu)),
                     "troféu de " + chefe.Nome);
             }
-            float deMateriais = emReais * Plugin.MateriaisDoChefe.Value / 100f;
+            float deMateriais = valorDoTrofeu * Plugin.MateriaisDoChefe.Value / 100f;
             foreach (CharacterDrop.Drop material in materiais)
             {
                 Subir(material.m_prefab.name,
@@ -559,9 +559,9 @@ namespace Talentos
         /// Vendedores e oferendas de um local, lidos no prefab sem instanciar nada.
         private static void LerLocal(string nome, GameObject raiz)
         {
-            foreach (Trader mp in raiz.GetComponentsInChildren<Trader>(true))
+            foreach (Trader vendedor in raiz.GetComponentsInChildren<Trader>(true))
             {
-                LerVendedor(mp);
+                LerVendedor(vendedor);
             }
             foreach (OfferingBowl oferenda in raiz.GetComponentsInChildren<OfferingBowl>(true))
             {
@@ -577,11 +577,11 @@ namespace Talentos
                     var encaixes = new List<string>();
                     // These are all the stands in the location, matched to this bowl by name
                     // prefix and range. Each stand counts only its first supported item.
-                    foreach (ItemStand base_ in raiz.GetComponentsInChildren<ItemStand>(true))
+                    foreach (ItemStand suporte in raiz.GetComponentsInChildren<ItemStand>(true))
                     {
-                        ItemDrop aceito = base_.m_supportedItems.FirstOrDefault(i => i != null);
-                        if (aceito != null && base_.gameObject.name.StartsWith(oferenda.m_itemStandPrefix, StringComparison.Ordinal) &&
-                            Vector3.Distance(oferenda.transform.position, base_.transform.position) <= oferenda.m_itemstandMaxRange)
+                        ItemDrop aceito = suporte.m_supportedItems.FirstOrDefault(i => i != null);
+                        if (aceito != null && suporte.gameObject.name.StartsWith(oferenda.m_itemStandPrefix, StringComparison.Ordinal) &&
+                            Vector3.Distance(oferenda.transform.position, suporte.transform.position) <= oferenda.m_itemstandMaxRange)
                         {
                             encaixes.Add(aceito.name);
                         }

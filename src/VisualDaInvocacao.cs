@@ -58,17 +58,17 @@ namespace Talentos
         internal void Quadro(Color? corDaEspada)
         {
             int novoEvento, novoItem;
-            long forjado;
+            long novoInicio;
             // Each cast is handled once: it only counts when its timestamp differs from the last
             // one seen.
-            if (InvocacaoDaArma.Ler(player, out novoEvento, out novoItem, out forjado) && forjado != inicioVisto)
+            if (InvocacaoDaArma.Ler(player, out novoEvento, out novoItem, out novoInicio) && novoInicio != inicioVisto)
             {
                 // The timestamp is marked as seen even when it is too old to animate, so a stale
                 // cast is never replayed on a later frame.
-                inicioVisto = forjado;
+                inicioVisto = novoInicio;
                 // Divides a tick difference by 10,000,000 per second. For example, 5,000,000 ticks
                 // gives 0.5 s.
-                float idade = (float)((Transformacao.Agora() - forjado) / 10000000.0);
+                float idade = (float)((Transformacao.Agora() - novoInicio) / 10000000.0);
                 // Only casts within one second either side of now start an animation. Older state,
                 // such as one read when the player first appears, stays still.
                 if (idade > -1f && idade < 1f)
@@ -86,7 +86,7 @@ namespace Talentos
 
             // Putting away waits for the game to drop the weapon instance, but never past
             // EsperaDaSaida.
-            bool acabou = evento == 1
+            bool acabou = evento == InvocacaoDaArma.Invocar
                 ? tempo >= TempoDeInvocar
                 : tempo >= TempoDeGuardar && (instancia == null || tempo >= EsperaDaSaida);
 
@@ -98,7 +98,7 @@ namespace Talentos
 
             Bounds limites = Limites();
             float presenca, brilho;
-            if (evento == 1)
+            if (evento == InvocacaoDaArma.Invocar)
             {
                 presenca = Anim.Suave(0.12f, 0.42f, tempo);
                 brilho = Anim.Janela(tempo, 0.30f, 0.36f, TempoDeGuardar, TempoDeInvocar);
@@ -122,11 +122,11 @@ namespace Talentos
         private void Comecar(int novoEvento, int novoItem, Color? corDaEspada)
         {
             // Other event codes leave any running animation untouched.
-            if (novoEvento != 1 && novoEvento != 2) return; // nada a animar
+            if (novoEvento != InvocacaoDaArma.Invocar && novoEvento != InvocacaoDaArma.Guardar) return; // nada a animar
 
             // A put-away in progress is dropped without restoring its weapon. Any other state is
             // restored before the new event starts.
-            if (evento == 2)
+            if (evento == InvocacaoDaArma.Guardar)
             {
                 Esquecer();
             }
@@ -149,7 +149,7 @@ namespace Talentos
             // Finds the weapon before Limites, so the sound plays at the weapon rather than at the
             // fallback point.
             Achar(corDaEspada);
-            PecasVisuais.EfeitoDoJogo(evento == 1 ? SomDeInvocar : SomDeGuardar,
+            PecasVisuais.EfeitoDoJogo(evento == InvocacaoDaArma.Invocar ? SomDeInvocar : SomDeGuardar,
                 Limites().center, null, 1f);
         }
 
@@ -228,7 +228,7 @@ namespace Talentos
         // ---------- a arma por dentro do evento ----------
 
         // presenca: 0 = sumida, 1 = inteira. brilho: 0 a 1, o pico do clarão.
-        private void Pintar(float e, float presenca, float brilho, Color? corDaEspada)
+        private void Pintar(float tempo, float presenca, float brilho, Color? corDaEspada)
         {
             if (instancia == null || original == null) return;
             // Marks the weapon as changed so Restaurar knows there is something to undo.
@@ -237,9 +237,9 @@ namespace Talentos
             if (ehEssencia)
             {
                 // A essência cresce e encolhe em vez de mudar de cor.
-                float escala = evento == 1
-                    ? (e < 0.30f ? 0f : e < 0.42f ? 1.15f * Anim.SaidaSuave((e - 0.30f) / 0.12f)
-                      : Mathf.Lerp(1.15f, 1f, Anim.Suave(0.42f, 0.55f, e)))
+                float escala = evento == InvocacaoDaArma.Invocar
+                    ? (tempo < 0.30f ? 0f : tempo < 0.42f ? 1.15f * Anim.SaidaSuave((tempo - 0.30f) / 0.12f)
+                      : Mathf.Lerp(1.15f, 1f, Anim.Suave(0.42f, 0.55f, tempo)))
                     : presenca;
                 // The 0.001 floor keeps the scale from reaching exactly zero.
                 instancia.transform.localScale = original.Escala * Mathf.Max(0.001f, escala);
