@@ -142,9 +142,9 @@ namespace Talentos
                 ParticleSystemRenderer render = sistema.GetComponent<ParticleSystemRenderer>();
                 // Size example: a constant startSize of 2 becomes 0.6, or 1.2 when the render mode
                 // is None.
-                bool malha = render != null && render.renderMode == ParticleSystemRenderMode.None;
+                bool semRenderizacao = render != null && render.renderMode == ParticleSystemRenderMode.None;
                 // Sistemas sem renderização ficam com o dobro da escala.
-                main.startSize = Vezes(main.startSize, malha ? EscalaDoChoque * 2f : EscalaDoChoque);
+                main.startSize = Vezes(main.startSize, semRenderizacao ? EscalaDoChoque * 2f : EscalaDoChoque);
                 main.startSpeed = Vezes(main.startSpeed, EscalaDoChoque);
                 main.gravityModifier = Vezes(main.gravityModifier, EscalaDoChoque);
                 ParticleSystem.ShapeModule shape = sistema.shape;
@@ -261,9 +261,9 @@ namespace Talentos
             {
                 materialDoRastro = new Material(transparente) { name = "evlalin_raio_rastro" };
             }
-            GameObject rastrilho = new GameObject("evlalin_rastro_raio");
-            rastrilho.transform.SetParent(projetil.transform, false);
-            TrailRenderer rastro = rastrilho.AddComponent<TrailRenderer>();
+            GameObject objetoDoRastro = new GameObject("evlalin_rastro_raio");
+            objetoDoRastro.transform.SetParent(projetil.transform, false);
+            TrailRenderer rastro = objetoDoRastro.AddComponent<TrailRenderer>();
             rastro.sharedMaterial = materialDoRastro;
             rastro.time = 0.25f;
             rastro.minVertexDistance = 0.1f;
@@ -304,7 +304,7 @@ namespace Talentos
             // Example: with a share of 0.25, a bolt dealing 40 lightning damage deals 10 to each
             // nearby target.
             danoDoAcerto.Modify(fracao);
-            int ramoFoiAoAlvo = 0;
+            int atingidosPelaArea = 0;
             foreach (Character alvo in EfeitosDosRamos.Perto(ponto, area))
             {
                 if (ferido.Contains(alvo))
@@ -321,10 +321,10 @@ namespace Talentos
                 golpe.m_hitType = HitData.HitType.PlayerHit;
                 golpe.SetAttacker(player);
                 GolpeDosRamos.SemEfeitos(() => alvo.Damage(golpe));
-                ramoFoiAoAlvo++;
+                atingidosPelaArea++;
             }
             // Se só o dano em área feriu alguém, a habilidade sobe mesmo assim.
-            if (ramoFoiAoAlvo > 0 && ferido.Count == 0)
+            if (atingidosPelaArea > 0 && ferido.Count == 0)
             {
                 player.RaiseSkill(Skills.SkillType.ElementalMagic, projetil.m_raiseSkillAmount);
             }

@@ -11,6 +11,6 @@ internal static class RegistrarRpcDoOlho
     /// </summary>
     private static void Postfix()
     {
-        ZRoutedRpc.instance.Register("evlalin_OlhoDoAbismo", new System.Action<long, Vector3, string>(OlhoDoAbismo.RPC_Olho));
+        ZRoutedRpc.instance.Register(OlhoDoAbismo.Rpc, new System.Action<long, Vector3, string>(OlhoDoAbismo.RPC_Olho));
     }
 }

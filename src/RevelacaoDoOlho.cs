@@ -144,13 +144,13 @@ internal sealed class RevelacaoDoOlho : MonoBehaviour
         }
 
         bool algum = false;
-        foreach (Renderer meu in criatura.GetComponentsInChildren<Renderer>())
+        foreach (Renderer original in criatura.GetComponentsInChildren<Renderer>())
         {
             // Skips earlier copies, so copies are never copied.
-            if (!meu.enabled || omitidos.Contains(meu) || meu.name == NomeDaCopia)
+            if (!original.enabled || omitidos.Contains(original) || original.name == NomeDaCopia)
                 continue;
 
-            GameObject copia = Copia(meu, camada);
+            GameObject copia = Copia(original, camada);
             if (copia != null)
             {
                 copias.Add(copia);

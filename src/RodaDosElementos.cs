@@ -345,12 +345,12 @@ namespace Talentos
             return tinta;
         }
 
-        private static void DesenharCentro(Player player, ElementoDaEssencia centro)
+        private static void DesenharCentro(Player player, ElementoDaEssencia atual)
         {
             if (apontado < 0)
             {
                 Centro(Idioma.T("arma.essencia.nome"), Claro,
-                    Idioma.T("roda.centro.em_uso", ("elemento", centro.Nome)), Idioma.T("roda.centro.mire"),
+                    Idioma.T("roda.centro.em_uso", ("elemento", atual.Nome)), Idioma.T("roda.centro.mire"),
                     Idioma.T("roda.centro.cancela"), Rotulo);
                 return;
             }
@@ -374,10 +374,10 @@ namespace Talentos
         }
 
         /// <summary>O nome e as três linhas do disco do centro.</summary>
-        private static void Centro(string aNome, Color corDoNome, string linha1,
+        private static void Centro(string nome, Color corDoNome, string linha1,
                                    string linha2, string linha3, Color corDaLinha3)
         {
-            centroNome.text = aNome;
+            centroNome.text = nome;
             centroNome.color = corDoNome;
             centroLinha1.text = linha1;
             centroLinha2.text = linha2;
