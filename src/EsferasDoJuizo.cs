@@ -118,18 +118,16 @@ namespace Talentos
             nevoa.Play();
         }
 
-        void Ancora(out bool aparece)
+        void Ancora(out bool essenciaNaMao)
         {
-            Vector3 a;
-            aparece = false;
+            essenciaNaMao = false;
             VisEquipment visual = player.m_visEquipment;
             if (visual != null && visual.m_rightItemInstance != null)
             {
-                InvocacaoDaArma.CorDe(visual.m_currentRightItemHash, out aparece);
-                if (aparece) { a = visual.m_rightItemInstance.transform.position; ancora = a; return; }
+                InvocacaoDaArma.CorDe(visual.m_currentRightItemHash, out essenciaNaMao);
+                if (essenciaNaMao) { ancora = visual.m_rightItemInstance.transform.position; return; }
             }
-            a = visual != null && visual.m_rightHand != null ? visual.m_rightHand.position : player.transform.position + Vector3.up;
-            ancora = a;
+            ancora = visual != null && visual.m_rightHand != null ? visual.m_rightHand.position : player.transform.position + Vector3.up;
         }
 
         bool Visivel()
@@ -262,7 +260,7 @@ namespace Talentos
                 float peso = PecasDoJuizo.SaidaComVolta(vivo);
                 // At fechar 0.5 the radius is about 62% of the open one (1 − 0.5^1.4). At fechar 1
                 // it is zero.
-                float raio = raioMax * peso * (1f - Mathf.Pow(fechar, Volta));
+                float raio = raioMax * peso * (1f - Mathf.Pow(fechar, 1.4f));
                 // While being born, the sphere starts up to 2.4 rad ahead and swings back into its
                 // slot.
                 float alvo = angulo + e.Slot + (1f - vivo) * 2.4f;
@@ -271,9 +269,9 @@ namespace Talentos
                 // Size 0.05 at level 1 plus 0.008 per level, capped at level 6 (0.09); the
                 // discreet mode uses 80%.
                 float tamanho = (0.05f + 0.008f * (Mathf.Clamp(nivel, 1, 6) - 1)) * (discreto ? 0.8f : 1f);
-                float presenca = e.Presenca * Anim.Suave(0f, DuracaoDoSelo, vivo);
-                float foco = 1f + DuracaoDoSelo * fechar;
-                PecasDoJuizo.Brilho(e.Brilho, e.Posicao, tamanho * 3.4f, PecasVisuais.Acesa(elemento.Cor, Volta * foco), 0.85f * presenca);
+                float presenca = e.Presenca * Anim.Suave(0f, 0.6f, vivo);
+                float foco = 1f + 0.6f * fechar;
+                PecasDoJuizo.Brilho(e.Brilho, e.Posicao, tamanho * 3.4f, PecasVisuais.Acesa(elemento.Cor, 1.4f * foco), 0.85f * presenca);
                 PecasDoJuizo.Brilho(e.Nucleo, e.Posicao, tamanho * 1.5f, PecasVisuais.Acesa(Color.Lerp(elemento.Cor, Color.white, 0.7f), 1.8f * foco), presenca);
                 e.Rastro.transform.position = e.Posicao;
                 e.Rastro.widthMultiplier = tamanho * 2.3f;
@@ -372,7 +370,7 @@ namespace Talentos
                 anelDoSelo.SetPosition(ponto, centro + (eixoU * Mathf.Cos(volta) + eixoV * Mathf.Sin(volta)) * (0.26f * altura));
             }
             // The ring's opacity is capped at 0.6 of the runes'.
-            PecasDoJuizo.CorDaLinha(anelDoSelo, Color.white, DuracaoDoSelo * alfa);
+            PecasDoJuizo.CorDaLinha(anelDoSelo, Color.white, 0.6f * alfa);
         }
 
         // O clarão que cresce e apaga na mão depois do soltar.

@@ -254,15 +254,15 @@ namespace Talentos
                     float d2 = (dx - dy) * 0.70710677f;
                     float feixes = Mathf.Max(Mathf.Max(Feixe(dy, dx, 0.98f, 0.085f), Feixe(dx, dy, 0.64f, 0.0765f)),
                         0.32f * Mathf.Max(Feixe(d1, d2, 0.34f, 0.0595f), Feixe(d2, d1, 0.34f, 0.0595f)));
-                    float miret = Mathf.Exp(-(raio / 0.085f) * (raio / 0.085f));
+                    float nucleo = Mathf.Exp(-(raio / 0.085f) * (raio / 0.085f));
                     float halo = 0.34f * Mathf.Exp(-(raio / 0.30f) * (raio / 0.300f));
                     Color matiz = Color.Lerp(miolo, feixeQuente, Mathf.Clamp01(raio / 0.45f));
                     // Weighted mix of the three layers. The 1e-6 avoids dividing by zero in the
                     // corners, where every weight is 0.
-                    Color cor = (miolo * miret + matiz * feixes + feixeFrio * halo) / (miret + feixes + halo + 1e-6f);
+                    Color cor = (miolo * nucleo + matiz * feixes + feixeFrio * halo) / (nucleo + feixes + halo + 1e-6f);
                     // Alpha combines the layers like stacked translucent sheets. For example,
                     // beams 0.5, halo 0.2 and core 0 give 1 − 1·0.5·0.8 = 0.6.
-                    cor.a = 1f - (1f - miret) * (1f - feixes) * (1f - halo);
+                    cor.a = 1f - (1f - nucleo) * (1f - feixes) * (1f - halo);
                     pixels[y * tam + x] = cor;
                 }
             }

@@ -112,12 +112,12 @@ namespace Talentos
         private static void FaiscasBrancas(GameObject molde)
         {
             // Only the root system is whitened; the children keep their colors.
-            ParticleSystem masters = molde.GetComponent<ParticleSystem>();
-            if (masters == null)
+            ParticleSystem principal = molde.GetComponent<ParticleSystem>();
+            if (principal == null)
             {
                 return;
             }
-            var colorOverLifetime = masters.colorOverLifetime;
+            var colorOverLifetime = principal.colorOverLifetime;
             if (!colorOverLifetime.enabled)
             {
                 return;

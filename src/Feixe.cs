@@ -82,9 +82,9 @@ internal sealed class Feixe
             // Pulsa como potência contida, mas nunca apaga.
             float pulso = 0.72f + 0.28f * Mathf.Sin(altura * 2.6f + t * 10f);
             // Perto do chão o brilho é mais forte.
-            float dissolve = 1f + 0.5f * Mathf.Exp(-altura * 1.1f);
+            float reforco = 1f + 0.5f * Mathf.Exp(-altura * 1.1f);
 
-            Color c = new Color(cor.r, cor.g, cor.b, Mathf.Clamp01(intensidade * apareceu * esmaece * pulso * dissolve * 0.75f));
+            Color c = new Color(cor.r, cor.g, cor.b, Mathf.Clamp01(intensidade * apareceu * esmaece * pulso * reforco * 0.75f));
 
             vertices[e * 2] = new Vector3(-largura / 2f, altura, 0f);
             vertices[e * 2 + 1] = new Vector3(largura / 2f, altura, 0f);

@@ -123,7 +123,7 @@ namespace Talentos
             // Grava no ZDO os niveis das esferas e a hora em que a magia carregou.
             GravarEsferas(player, true);
 
-            StatusEffect se = ((Character)player).GetSEMan().AddStatusEffect(hashCarregada, true);
+            StatusEffect se = player.GetSEMan().AddStatusEffect(hashCarregada, true);
             // Icone da magia no efeito de carregada.
             if (se != null) se.m_icon = IconesVetor.Pegar("juizo", 1.8f) ?? Icone.Arvore;
             player.Message(MessageHud.MessageType.Center, Idioma.T("magia.juizo.carregada",
@@ -158,7 +158,7 @@ namespace Talentos
             Player local = Player.m_localPlayer;
             if (local != null)
             {
-                ((Character)local).GetSEMan().RemoveStatusEffect(hashCarregada);
+                local.GetSEMan().RemoveStatusEffect(hashCarregada);
                 GravarEsferas(local, false);
             }
         }
@@ -354,11 +354,11 @@ namespace Talentos
         // causa dano em area. Abaixo de 0,5 nao ha area.
         internal static float AreaDoAcerto(Projectile projetil)
         {
-            ProjetilDoRaio portal = projetil.GetComponent<ProjetilDoRaio>();
-            bool puxaDano = portal && Plugin.AreaDoRaio.Value > 0f && Plugin.DanoEmAreaDoRaio.Value > 0f;
+            ProjetilDoRaio raio = projetil.GetComponent<ProjetilDoRaio>();
+            bool danoEmArea = raio && Plugin.AreaDoRaio.Value > 0f && Plugin.DanoEmAreaDoRaio.Value > 0f;
             // With m_aoe 0 and AreaDoRaio 3 with area damage on, the result is 3. A result of 0.4
             // becomes 0.
-            float alcance = Mathf.Max(projetil.m_aoe, puxaDano ? Plugin.AreaDoRaio.Value : 0f);
+            float alcance = Mathf.Max(projetil.m_aoe, danoEmArea ? Plugin.AreaDoRaio.Value : 0f);
             return alcance >= 0.5f ? alcance : 0f;
         }
 

@@ -573,9 +573,9 @@ namespace Talentos
                     float menor = float.MaxValue;
                     foreach (float[] t in tracos)
                     {
-                        Vector2 a1 = new Vector2(m + t[0] * util, m + t[1] * util);
-                        Vector2 a2 = new Vector2(m + t[2] * util, m + t[3] * util);
-                        menor = Mathf.Min(menor, DistanciaAoSegmento(new Vector2(px, py), a1, a2));
+                        Vector2 inicio = new Vector2(m + t[0] * util, m + t[1] * util);
+                        Vector2 fim = new Vector2(m + t[2] * util, m + t[3] * util);
+                        menor = Mathf.Min(menor, DistanciaAoSegmento(new Vector2(px, py), inicio, fim));
                     }
 
                     // Full line within 1.6 px, fading out at 2.6 px. The glow is still 0.2 at 3.5
