@@ -107,9 +107,9 @@ namespace Talentos
         /// <summary>Uma direção aleatória em todos os eixos.</summary>
         protected Vector3 Direcao()
         {
-            Vector3 ideia = new Vector3(Aleatorio(-1f, 1f), Aleatorio(-1f, 1f), Aleatorio(-1f, 1f));
+            Vector3 sorteado = new Vector3(Aleatorio(-1f, 1f), Aleatorio(-1f, 1f), Aleatorio(-1f, 1f));
             // A near-zero vector cannot be normalized reliably, so it falls back to up.
-            return ideia.sqrMagnitude < 0.001f ? Vector3.up : ideia.normalized;
+            return sorteado.sqrMagnitude < 0.001f ? Vector3.up : sorteado.normalized;
         }
 
         /// <summary>Material criado por este efeito, destruído junto com ele.</summary>

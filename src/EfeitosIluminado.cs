@@ -59,10 +59,10 @@ internal sealed class EfeitosIluminado : EfeitosDoModo
         float t = s.Decorrido;
         Vector3 cima = Vector3.up;
         // Quanto o Poder já se apagou: cresce de 0 a 1 nos últimos 3 s.
-        float tremulo = 1f - Mathf.Clamp01(s.Restante / 3f);
+        float saida = 1f - Mathf.Clamp01(s.Restante / 3f);
 
         // Envelope geral: entra em meio segundo e apaga até o fim.
-        float envelope = Anim.Suave(0.5f, 1f, t) * (1f - Anim.Suave(0f, 1f, tremulo));
+        float envelope = Anim.Suave(0.5f, 1f, t) * (1f - Anim.Suave(0f, 1f, saida));
         Color cor = ModoVisual.Laranja;
 
         // --- O ESTALO: a janela em que as runas e o anel aparecem.
@@ -146,19 +146,19 @@ internal sealed class EfeitosIluminado : EfeitosDoModo
         Brilho(clarao, c.Peito, 1.8f, PecasVisuais.Acesa(cor, 1.4f), explode * 0.75f);
 
         // --- A poeira no chão, no pouso.
-        float pouso1 = Transformacao.Pouso(s);
-        if (Passou(pouso1, t))
+        float momentoDoPouso = Transformacao.Pouso(s);
+        if (Passou(momentoDoPouso, t))
         {
             for (int a = 0; a < 36; a++)
             {
-                float dir01 = Aleatorio(0f, Mathf.PI * 2f);
-                Vector3 plano = new Vector3(Mathf.Cos(dir01), 0f, Mathf.Sin(dir01));
+                float ang = Aleatorio(0f, Mathf.PI * 2f);
+                Vector3 plano = new Vector3(Mathf.Cos(ang), 0f, Mathf.Sin(ang));
                 PecasVisuais.Emitir(poeira, c.Pes + plano * 0.25f + cima * 0.08f, plano * Aleatorio(0.9f, 2f) + cima * 0.12f,
                     1.4f, Aleatorio(0.35f, 0.5f), new Color(0.90f, 0.58f, 0.32f, 0.40f), Aleatorio(0f, 360f));
             }
         }
         // A onda de choque do pouso — cresce rápido e morre.
-        float onda = (t - pouso1) / 0.9f;
+        float onda = (t - momentoDoPouso) / 0.9f;
         // The shock ring lasts 0.9 s after landing, growing from 0.3 to 2.7 while fading from 0.9
         // to 0.
         if (onda >= 0f && onda <= 1f)
@@ -172,7 +172,7 @@ internal sealed class EfeitosIluminado : EfeitosDoModo
         }
 
         // --- Pontos sobem dos pés girando, e somem quando o Poder se apaga.
-        float subir = Anim.Suave(1.6f, 2f, t) * (1f - Anim.Suave(0f, 1f, tremulo));
+        float subir = Anim.Suave(1.6f, 2f, t) * (1f - Anim.Suave(0f, 1f, saida));
         for (int a = EfeitosDoModo.Quantos(ref acumSubindo, 24f * subir); a > 0; a--)
         {
             float esp = Aleatorio(0f, Mathf.PI * 2f);

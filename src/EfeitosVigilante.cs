@@ -70,10 +70,10 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
 
         // --- O feixe. Na entrada, o início do brilho desce do alto até o chão; no fim, sobe de volta.
         float topo = 34f;
-        float queda = 0f;
-        float base0 = 1.6f;
-        // These locals go to Feixe.Atualizar as width (base0), glow start height (topo) and
-        // intensity (queda). Between the entry and the last 0.6 s queda stays 0, so the beam is
+        float intensidade = 0f;
+        float largura = 1.6f;
+        // These locals go to Feixe.Atualizar as width (largura), glow start height (topo) and
+        // intensity (intensidade). Between the entry and the last 0.6 s intensidade stays 0, so the beam is
         // hidden.
         if (t < 1.6f)
         {
@@ -81,10 +81,10 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
             topo = Mathf.Lerp(34f, 0f, entrada);                                 // cai até encostar no chão
             // Intensity rises between 0.12 s and 0.30 s, with up to 35% extra in the 1.10 to 1.50
             // s window.
-            queda = Anim.Suave(0.12f, 0.30f, t) * (1f + 0.35f * Anim.Janela(t, 1.10f, 1.30f, 1.35f, 1.50f));
+            intensidade = Anim.Suave(0.12f, 0.30f, t) * (1f + 0.35f * Anim.Janela(t, 1.10f, 1.30f, 1.35f, 1.50f));
             // The width shrinks from 1.6 to nothing between 1.25 s and 1.60 s, so the beam closes
             // in as it ends.
-            base0 = 1.6f * (1f - Anim.EntradaSuave((t - 1.25f) / 0.35f));
+            largura = 1.6f * (1f - Anim.EntradaSuave((t - 1.25f) / 0.35f));
         }
         else if (s.Restante < 0.6f)
         {
@@ -92,16 +92,16 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
             topo = Mathf.Lerp(0f, 34f, recua);
             // On the way out the glow start climbs back to 34, so the beam empties from the ground
             // up.
-            queda = 0.85f * Anim.Suave(0.6f, 0.50f, s.Restante);
-            base0 = 0.64f;
+            intensidade = 0.85f * Anim.Suave(0.6f, 0.50f, s.Restante);
+            largura = 0.64f;
         }
-        feixe.Atualizar(c.Pes, base0, topo, queda, ModoVisual.Dourado);
+        feixe.Atualizar(c.Pes, largura, topo, intensidade, ModoVisual.Dourado);
         // The core is 0.32 of the outer width and 1.4 times as intense; Atualizar clamps its alpha
         // at 1.
-        nucleo.Atualizar(c.Pes, base0 * 0.32f, topo, queda * 1.4f, new Color(1f, 0.92f, 0.70f));
+        nucleo.Atualizar(c.Pes, largura * 0.32f, topo, intensidade * 1.4f, new Color(1f, 0.92f, 0.70f));
 
         // O chão clareia conforme o feixe se aproxima dele.
-        float chao = queda * Anim.Suave(18f, 2f, topo);
+        float chao = intensidade * Anim.Suave(18f, 2f, topo);
 
         // O efeito do jogo toca uma vez, quando o feixe encosta no chão.
         if (Passou(0.55f, t))

@@ -86,8 +86,8 @@ namespace Talentos
             // Both frames are hidden or shown before any early return, so they vanish when no
             // power is chosen.
             bool mostrar = escolhido != Poder.Nenhum && Poderes.Nivel(player, escolhido) >= 1;
-            ArmaEspectral arco = mostrar ? ArmasEspectrais.DoPoder(escolhido) : null;
-            bool mostrarArma = arco != null && ArmasEspectrais.Nivel(player, arco) >= 1;
+            ArmaEspectral armaDoPoder = mostrar ? ArmasEspectrais.DoPoder(escolhido) : null;
+            bool mostrarArma = armaDoPoder != null && ArmasEspectrais.Nivel(player, armaDoPoder) >= 1;
             poder.Mostrar(mostrar);
             arma.Mostrar(mostrarArma);
             if (!mostrar)
@@ -127,15 +127,15 @@ namespace Talentos
             {
                 return;
             }
-            // O quadro do arco: a mesma cópia, na mesma linha e logo à direita do outro.
+            // O quadro da arma: a mesma cópia, na mesma linha e logo à direita do outro.
             arma.Raiz.anchoredPosition = posicao + new Vector2(passo, 0f);
-            bool invocada = ArmasEspectrais.InvocadaDaClasse(player, arco);
-            arma.Icone.sprite = ArmasEspectrais.IconePara(arco, player);
+            bool invocada = ArmasEspectrais.InvocadaDaClasse(player, armaDoPoder);
+            arma.Icone.sprite = ArmasEspectrais.IconePara(armaDoPoder, player);
             arma.Icone.color = invocada ? Color.white : Hud.s_colorRedBlueZeroAlpha;
-            arma.Nome.text = ArmasEspectrais.NomePara(arco, player);
+            arma.Nome.text = ArmasEspectrais.NomePara(armaDoPoder, player);
             arma.Tempo.text = !invocada
                 ? Idioma.T("hud.tecla", ("tecla", Teclas.Nome(Plugin.TeclaArma)))
-                : Idioma.T(arco.Elementos != null
+                : Idioma.T(armaDoPoder.Elementos != null
                     && (EssenciaDoMago.SeFormando || EssenciaDoMago.TrocaPendente(player))
                     ? "hud.se_formando" : "hud.invocada");
         }

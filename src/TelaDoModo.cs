@@ -61,9 +61,9 @@ internal static class TelaDoModo
         {
             // Example: 1.5 s left gives 0.5.
             float noFim = 1f - Mathf.Clamp01(s.Restante / 3f); // 0 no início, 1 no fim
-            float sair = Anim.Suave(0.25f, 0.70f, t);
+            float entrada = Anim.Suave(0.25f, 0.70f, t);
             // Rises between 0.25 and 0.70 s and falls to 0 as the last 3 s run out.
-            envBerserker = sair * (1f - Anim.Suave(0f, 1f, noFim));
+            envBerserker = entrada * (1f - Anim.Suave(0f, 1f, noFim));
         }
         // O coração acelera com a vida baixa e desacelera nos três segundos finais
         bool vidaBaixa = player.GetHealthPercentage() < 0.30f; // abaixo de 30% da vida

@@ -87,9 +87,9 @@ internal static class Transformacao
         {
             // An early end is written only if more than 0.3 s were left. Otherwise the recorded
             // end is left to run out.
-            bool foraDaTela = Agora() < fimLocal - Ticks(0.3f);
+            bool antesDaHora = Agora() < fimLocal - Ticks(0.3f);
             modoLocal = Poder.Nenhum;
-            if (foraDaTela)
+            if (antesDaHora)
                 Gravar(player);
         }
         else if (modoLocal != Poder.Nenhum && (zdo.GetInt(ChaveModo, 0) != (int)modoLocal
