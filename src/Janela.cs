@@ -1502,12 +1502,12 @@ namespace Talentos
             pontoDoElemento = null;
 
             // Utilidades não tem a raiz dos poderes de classe.
-            bool TemRaiz = aba != Arvore.Utilidades;
+            bool temRaiz = aba != Arvore.Utilidades;
             Disposicao disp = Atual;
             Color vazio = Desenho.Cor("#3a2b1d");
 
             // Raízes decorativas que saem da base do tronco para os dois lados.
-            if (TemRaiz) {
+            if (temRaiz) {
                 // Unnamed paths are not in TrechosDaClasse, so they keep their first colour and
                 // never animate.
                 NovoTrecho(null, LinhaUI.Curva(new Vector2(360f, 592f), new Vector2(330f, 598f), new Vector2(290f, AlturaArea), new Vector2(245f, AlturaArea), 24), 5f, vazio);
@@ -1519,7 +1519,7 @@ namespace Talentos
                 Madeira);
             NovoTrecho("t2", new[] { new Vector2(360f, disp.Centro[1]), new Vector2(360f, disp.Centro[2]) }, 12f, Escuro);
             NovoTrecho("t3", new[] { new Vector2(360f, disp.Centro[2]), new Vector2(360f, disp.Centro[3]) }, 12f, Escuro);
-            if (TemRaiz) {
+            if (temRaiz) {
                 NovoTrecho(null, LinhaUI.Curva(new Vector2(360f, 566f), new Vector2(330f, 566f), new Vector2(290f, 552f), new Vector2(245f, 530f), 24), 7f, Ouro);
                 NovoTrecho(null, LinhaUI.Curva(new Vector2(360f, 566f), new Vector2(390f, 566f), new Vector2(430f, 552f), new Vector2(475f, 530f), 24), 7f, Ouro);
             }
@@ -1575,7 +1575,7 @@ namespace Talentos
                 }
             }
 
-            if (!TemRaiz) return;
+            if (!temRaiz) return;
 
             Poder usada = Poderes.DaArvore(aba);
             ArmaEspectral criada = ArmasEspectrais.DoPoder(usada);
