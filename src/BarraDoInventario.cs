@@ -30,11 +30,11 @@ namespace Talentos
         static RectTransform lote;
         static Text contagem;
 
-        internal static void Criar(InventoryGui __instance)
+        internal static void Criar(InventoryGui gui)
         {
             // If the character panel is missing, nothing is created and the next Show call tries
             // again.
-            if (botaoArvore != null || __instance.m_player == null)
+            if (botaoArvore != null || gui.m_player == null)
             {
                 return;
             }
@@ -44,17 +44,17 @@ namespace Talentos
 
             float x = Plugin.BarraX.Value;
             float y = Plugin.BarraY.Value + 8f; // 8 de folga abaixo do painel
-            botaoArvore = Criar(__instance.m_player, "TalentosEvlalin_Botao", Icone.Arvore, x, y,
+            botaoArvore = Criar(gui.m_player, "TalentosEvlalin_Botao", Icone.Arvore, x, y,
                 Janela.Alternar);
             // With the default side of 56, a tree button at x = 0 puts the offering button at x =
             // 66 and the batch panel at x = 132.
-            botaoOferenda = Criar(__instance.m_player, "TalentosEvlalin_Oferenda", Icone.Essencia,
+            botaoOferenda = Criar(gui.m_player, "TalentosEvlalin_Oferenda", Icone.Essencia,
                 x + Tamanho + Vao, y, Oferenda.AoClicar);
             // Um rótulo abaixo do ícone, para deixar claro o que o botão abre.
             Legenda(botaoOferenda.transform, Idioma.T("oferenda.botao"));
 
             // Retangulo ancora no topo; o painel passa para o mesmo canto de baixo dos botões.
-            lote = Kit.Retangulo("TalentosEvlalin_Lote", __instance.m_player, x + 2f * (Tamanho + Vao), y, 300f, Tamanho);
+            lote = Kit.Retangulo("TalentosEvlalin_Lote", gui.m_player, x + 2f * (Tamanho + Vao), y, 300f, Tamanho);
             lote.anchorMin = Vector2.zero;
             lote.anchorMax = Vector2.zero;
             Kit.Caixa(lote, new Color(0f, 0f, 0f, 0.55f), Desenho.Cor("#f2c14e"), 6, 1);
@@ -68,10 +68,10 @@ namespace Talentos
         /// Runs every frame while the inventory is visible. In batch mode the player's slots carry
         /// the marks and the panel shows the count and total; outside it the marks are hidden.
         /// </summary>
-        internal static void Atualizar(InventoryGui __instance)
+        internal static void Atualizar(InventoryGui gui)
         {
             Player player = Player.m_localPlayer;
-            if (lote == null) Criar(__instance);
+            if (lote == null) Criar(gui);
             // Until Criar has built the bar there is nothing to refresh.
             if (lote == null || player == null)
             {
@@ -87,7 +87,7 @@ namespace Talentos
                 contagem.text = Idioma.T("oferenda.lote.barra", ("quantos", Oferenda.Quantos),
                     ("total", Essencia.Formatar(Oferenda.Total())));
             }
-            foreach (InventoryGrid.Element elemento in __instance.m_playerGrid.m_elements)
+            foreach (InventoryGrid.Element elemento in gui.m_playerGrid.m_elements)
             {
                 MarcaDaOferenda marca = elemento.m_go.GetComponent<MarcaDaOferenda>();
                 if (!emLote)

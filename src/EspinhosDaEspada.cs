@@ -32,13 +32,13 @@ internal static class EspinhosDaEspada
         var vertices = new List<Vector3>();
         var triangulos = new List<int>();
 
-        float[] base0 = [.31f, .43f, .55f, .67f];
-        for (int j = 0; j < base0.Length; j++)
+        float[] alturas = [.31f, .43f, .55f, .67f];
+        for (int j = 0; j < alturas.Length; j++)
         {
             // Even spikes go on the +x side and odd spikes on -x.
-            float lado = j % 2 == 0 ? 1f : -1f, z = base0[j];
+            float lado = j % 2 == 0 ? 1f : -1f, z = alturas[j];
             // The scale falls linearly from 1 for the first spike to 0.7 for the last.
-            float tamanho = 1f - .30f * j / (base0.Length - 1f);
+            float tamanho = 1f - .30f * j / (alturas.Length - 1f);
             Espinho(vertices, triangulos,
                 new Vector3(CX + lado * (MeiaLargura(z) - .004f), CY + .0000f, z),
                 new Vector3(lado, 0f, .30f),
@@ -102,7 +102,7 @@ internal static class EspinhosDaEspada
             // t runs 0, .25, .5, .75. The tip is a separate vertex, so every spike adds 4 × 6 + 1
             // = 25 vertices.
             float t = d / 4f, u = 1f - t;
-            var centro_ = u * u * p0 + 2f * u * t * p1 + t * t * p2;
+            var centro = u * u * p0 + 2f * u * t * p1 + t * t * p2;
             var tan = (2f * u * (p1 - p0) + 2f * t * (p2 - p1)).normalized;
             // eixoLargo must not be parallel to the tangent, or this vector becomes zero and the
             // ring collapses.
@@ -113,7 +113,7 @@ internal static class EspinhosDaEspada
             for (int i = 0; i < lados; i++)
             {
                 float a = Mathf.PI * 2f * i / lados;
-                vertices.Add(centro_ + (Mathf.Cos(a) * r) * n + (Mathf.Sin(a) * r * achatamento) * b);
+                vertices.Add(centro + (Mathf.Cos(a) * r) * n + (Mathf.Sin(a) * r * achatamento) * b);
             }
         }
         vertices.Add(p2); // a ponta
@@ -125,8 +125,8 @@ internal static class EspinhosDaEspada
             for (int j = 0; j < lados; j++)
             {
                 int a0 = inicio + anel * lados + j, a1 = inicio + anel * lados + (j + 1) % lados;
-                int b0a = inicio + (anel + 1) * lados + (j + 1) % lados, b0b = inicio + (anel + 1) * lados + j;
-                triangulos.AddRange([a0, a1, b0a, a0, b0a, b0b]);
+                int b1 = inicio + (anel + 1) * lados + (j + 1) % lados, b0 = inicio + (anel + 1) * lados + j;
+                triangulos.AddRange([a0, a1, b1, a0, b1, b0]);
             }
         }
         // The last ring closes onto the tip as a triangle fan.

@@ -105,14 +105,14 @@ internal static class GolpeDosRamos
         // A projectile keeps its own weapon, because the player may hold something else by the
         // time it lands.
         ItemDrop.ItemData arma = ArmaDoProjetil ?? player.GetCurrentWeapon();
-        ArmaEspectral ramo = ArmasEspectrais.DoItem(arma);
-        if (ramo == null || hit.m_skill != arma.m_shared.m_skillType) return; // é um efeito, não uma arma
+        ArmaEspectral espectral = ArmasEspectrais.DoItem(arma);
+        if (espectral == null || hit.m_skill != arma.m_shared.m_skillType) return; // é um efeito, não uma arma
 
         // Total is read before the spirit bonus below is added, so the explosion uses the hit
         // without that bonus.
         var golpe = new Golpe
         {
-            Disparo = DisparoAtual, Juizo = JuizoAtual && ArmaDoProjetil != null, Arma = ramo, Elemento = EssenciaDoMago.DoItem(arma), Player = player,
+            Disparo = DisparoAtual, Juizo = JuizoAtual && ArmaDoProjetil != null, Arma = espectral, Elemento = EssenciaDoMago.DoItem(arma), Player = player,
             // O de elemento mecânico é o mesmo valor que o jogo aplica neste golpe.
             Fogo = hit.m_damage.m_fire, Gelo = hit.m_damage.m_frost, Relampago = hit.m_damage.m_lightning,
             Veneno = hit.m_damage.m_poison, Espirito = hit.m_damage.m_spirit, Total = hit.GetTotalDamage(),
@@ -128,11 +128,11 @@ internal static class GolpeDosRamos
         // Execução pelo espírito: abaixo de 15 % da vida (25 % no 2) o golpe
         // finaliza o alvo sensível ao espírito, exceto chefes. O bônus vai no
         // dano que ainda não foi aplicado.
-        int assombro = N(golpe, "espirito", 2);
-        if (golpe.Espirito > 0 && assombro > 0 && EfeitosDosRamos.SensivelAEspirito(__instance) && !__instance.IsBoss())
+        int banir = N(golpe, "espirito", 2);
+        if (golpe.Espirito > 0 && banir > 0 && EfeitosDosRamos.SensivelAEspirito(__instance) && !__instance.IsBoss())
         {
-            float frouxo = assombro >= 2 ? 0.25f : 0.15f;
-            if (__instance.GetHealthPercentage() < frouxo)
+            float limiar = banir >= 2 ? 0.25f : 0.15f;
+            if (__instance.GetHealthPercentage() < limiar)
             {
                 // The bonus is more than twice the remaining health. For example, 30 health adds 2
                 // × 30 + 10 = 70 damage.
@@ -196,7 +196,7 @@ internal static class GolpeDosRamos
         {
             // Um alvo não pode ser congelado duas vezes seguidas: depois do
             // congelamento, um intervalo.
-            float espera = mago ? 6f : 8f;
+            float espera = mago ? EfeitosDosRamos.EsperaDoCongelarDoMago : EfeitosDosRamos.EsperaDoCongelar;
             var zdo = alvo.GetZDOID();
             // The cooldown is per target (6 s with the mage, 8 s otherwise) and is measured from
             // the last freeze.
@@ -232,9 +232,9 @@ internal static class GolpeDosRamos
         }
 
         // Toxina pelo veneno, reaplicada a cada acerto.
-        int vibracao = N(golpe, "veneno", 1);
-        if (golpe.Veneno > 0 && vibracao > 0)
-            se.AddStatusEffect(vibracao >= 2 ? EfeitosDosRamos.Toxina2 : EfeitosDosRamos.Toxina1, true, 0, 0f, -1);
+        int toxina = N(golpe, "veneno", 1);
+        if (golpe.Veneno > 0 && toxina > 0)
+            se.AddStatusEffect(toxina >= 2 ? EfeitosDosRamos.Toxina2 : EfeitosDosRamos.Toxina1, true, 0, 0f, -1);
 
         // Praga: ao morrer, o alvo espalha o veneno que ainda faltava.
         int praga = N(golpe, "veneno", 2);
@@ -317,12 +317,12 @@ internal static class PragaAoMorrer
         if (nview == null || !nview.IsValid() || !nview.IsOwner()) return;
 
         var se = __instance.GetSEMan();
-        bool meiaVida = se.HaveStatusEffect(EfeitosDosRamos.Praga2);
-        if (!meiaVida && !se.HaveStatusEffect(EfeitosDosRamos.Praga1)) return;
-        if (se.GetStatusEffect(SEMan.s_statusEffectPoison) is not SE_Poison se_veneno || se_veneno.m_damageLeft <= 0f) return;
+        bool praga2 = se.HaveStatusEffect(EfeitosDosRamos.Praga2);
+        if (!praga2 && !se.HaveStatusEffect(EfeitosDosRamos.Praga1)) return;
+        if (se.GetStatusEffect(SEMan.s_statusEffectPoison) is not SE_Poison veneno || veneno.m_damageLeft <= 0f) return;
 
         // Metade do veneno restante na Praga 1, todo ele na Praga 2.
-        float dano = se_veneno.m_damageLeft * (meiaVida ? 1f : .5f);
+        float dano = veneno.m_damageLeft * (praga2 ? 1f : .5f);
         var atacante = QuemFeriu(nview.GetZDO());
         Vector3 centro = __instance.GetCenterPoint();
         Visual.Mostrar("poison", centro);

@@ -141,13 +141,13 @@ namespace Talentos
                 modelo.m_name = nome;
                 modelo.m_tooltip = dica;
             }
-            StatusEffect encostado = Player.m_localPlayer != null
+            StatusEffect ativo = Player.m_localPlayer != null
                 ? Player.m_localPlayer.GetSEMan().GetStatusEffect(hash)
                 : null;
-            if (encostado != null && encostado != modelo)
+            if (ativo != null && ativo != modelo)
             {
-                encostado.m_name = nome;
-                encostado.m_tooltip = dica;
+                ativo.m_name = nome;
+                ativo.m_tooltip = dica;
             }
         }
 
@@ -342,16 +342,16 @@ namespace Talentos
             long resto10 = n % 10;
             long resto100 = n % 100;
             // Examples: 22 and 103 give true; 12 to 14 and 112 give false.
-            bool no = resto10 is >= 2 and <= 4 && !(resto100 is >= 12 and <= 14);
+            bool poucos = resto10 is >= 2 and <= 4 && !(resto100 is >= 12 and <= 14);
             switch (codigo)
             {
                 case "ru":
                     // ru: 1, 21, 101 give "um", 11 gives "muitos", 22 gives "poucos", 25 gives
                     // "muitos".
-                    return resto10 == 1 && resto100 != 11 ? "um" : (no ? "poucos" : "muitos");
+                    return resto10 == 1 && resto100 != 11 ? "um" : (poucos ? "poucos" : "muitos");
                 case "pl":
                     // pl: only 1 itself is "um"; 21 is "muitos" and 22 is "poucos".
-                    return n == 1 ? "um" : (no ? "poucos" : "muitos");
+                    return n == 1 ? "um" : (poucos ? "poucos" : "muitos");
                 case "fr":
                     // fr: 0 and 1 both take the singular.
                     return n <= 1 ? "um" : "muitos";

@@ -253,10 +253,10 @@ namespace Talentos
 
             // Applied after the loop, so it scales all fire damage in dano, including fire that
             // was already there.
-            var especifico = MultiplicadorDaQueimadura(player, arma);
-            if (especifico != 1f)
+            var multiplicador = MultiplicadorDaQueimadura(player, arma);
+            if (multiplicador != 1f)
             {
-                dano.m_fire *= especifico;
+                dano.m_fire *= multiplicador;
             }
         }
 

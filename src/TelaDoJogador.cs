@@ -20,7 +20,7 @@ namespace Talentos
         internal bool Igual(Alvo outro)
         {
             return outro != null && outro.Tipo == Tipo && outro.Id == Id && outro.Numero == Numero
-                && (object)outro.Ramo == (object)Ramo;
+                && outro.Ramo == Ramo;
         }
     }
 
