@@ -195,7 +195,7 @@ namespace Talentos
             pulso = Mathf.Max(0f, pulso - dt * 3.2f);
 
             // O plano da órbita, inclinado, precessa devagar em torno da vertical.
-            float phi = Time.time * 0.9666439f;
+            float phi = Time.time * (Mathf.PI * 2f / Precessao);
             Vector3 eixo = new Vector3(Mathf.Sin(Inclinacao) * Mathf.Cos(phi), Mathf.Cos(Inclinacao), Mathf.Sin(Inclinacao) * Mathf.Sin(phi));
             // The tilted axis keeps a vertical part of cos(0.44) ≈ 0.9, so it is never parallel to
             // Vector3.right and this cross product never collapses. eixoV comes out unit length

@@ -603,15 +603,15 @@ namespace Talentos
             // O chefe por trás de uma porta: cada chave dela vale a parte do chefe.
             if (ChefeDaPorta.TryGetValue(nome, out string idDoChefe))
             {
-                Chefe atraz = Chefes.ComId(idDoChefe);
-                if (atraz != null)
+                Chefe chefeAtras = Chefes.ComId(idDoChefe);
+                if (chefeAtras != null)
                 {
                     foreach (string item in raiz.GetComponentsInChildren<Door>(true)
                         .Where(p => p.m_keyItem != null).Select(p => p.m_keyItem.name).Distinct())
                     {
                         // A key counts as a single item, so it takes the boss's whole
                         // ParteDaInvocacao.
-                        Invocacoes.Add(new Invocacao { Item = item, Quantidade = 1, Chefe = atraz });
+                        Invocacoes.Add(new Invocacao { Item = item, Quantidade = 1, Chefe = chefeAtras });
                     }
                 }
             }
