@@ -73,8 +73,8 @@ internal sealed class EfeitosVigilante : EfeitosDoModo
         float intensidade = 0f;
         float largura = 1.6f;
         // These locals go to Feixe.Atualizar as width (largura), glow start height (topo) and
-        // intensity (intensidade). Between the entry and the last 0.6 s intensidade stays 0, so the beam is
-        // hidden.
+        // intensity (intensidade). Between the entry and the last 0.6 s intensidade stays 0, so the
+        // beam is hidden.
         if (t < 1.6f)
         {
             float entrada = Anim.EntradaSuave((t - 0.12f) / 0.43f);              // 0.12 → 0.55
